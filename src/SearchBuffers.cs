@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+
+using System.Data;
+
+using System.IO;
+
+namespace DocSharer
+{
+    public class SearchBuffers
+    {
+        private bool Running;
+        private string err = "";
+
+
+        public List<SearchBuffer> Items = new List<SearchBuffer>();
+                
+        private string LuceneRoot = SQLiteBase.webRoot + "\\lucene";
+        private DateTime RunAt = DateTime.Now;
+
+        public SearchBuffers()
+        {
+            this.RunAt = DateTime.Now;
+        }
+
+        public void Add(string f, string tt, string tm, DateTime td)
+        {
+            SearchBuffer sd = new SearchBuffer();
+            sd.Filename = f.ToLower();
+            sd.Title = tt;
+            sd.Text = tm;
+            sd.Date = td;
+
+            this.Items.Add(sd);
+        }
+
+
+        //**************************************
+        //
+        //  转存到 lucene 搜索引擎
+        //
+
+        public void SaveLucene(bool run,ProtectedDirectorys pd,int cpusage)
+        {
+            if (this.Items.Count < 1)
+            {
+                return;
+            }
+            // Running guards against overlapping writes; it is a plain flag, so it only blocks
+            // calls that see it already set.
+            if (this.Running)
+            {
+                return;
+            }
+
+            
+            Boolean Ok = false;
+
+            if (run)
+            {
+                Ok = true;
+            }
+
+            // A flush happens when forced, when 100 or more entries are waiting, or two minutes
+            // after the last write.
+            if (Ok == false && this.Items.Count >= 100)
+            {
+                Ok = true;
+            }
+
+
+            if (Ok == false && DateTime.Now >= this.RunAt.AddMinutes(2))
+            {
+                Ok = true;
+            }
+
+            if(Ok == false)
+            {
+                return;
+            }
+
+            //*****************************
+            //
+            //  准备
+
+            System.Threading.Monitor.Enter(this.Items);
+            
+
+            List<SearchBuffer> temp = new List<SearchBuffer>();
+
+            // Drains at most 100 entries per call, oldest first; with 250 queued it takes three
+            // calls to empty the buffer.
+            for (int k = 0; k < 100 && this.Items.Count > 0; k++)
+            {
+                SearchBuffer s = this.Items[0];
+                // Entries with blank text or filename are dropped here without being indexed; they
+                // are still removed below.
+                if (s.Text.Trim().Length > 0 && s.Filename.Trim().Length>0)
+                {
+                    SearchBuffer ss = new SearchBuffer();
+                    ss.Filename = s.Filename;
+                    ss.Text = s.Text;
+                    ss.Title = s.Title;
+                    ss.Date = s.Date;
+
+                    temp.Add(ss);
+
+                    // The queued entry is blanked after copying, so the copy in temp is the only
+                    // one carrying its data.
+                    s.Filename = "";
+                    s.Title = "";
+                    s.Text = "";
+                }
+
+                this.Items.RemoveAt(0);
+
+            }
+
+            System.Threading.Monitor.Exit(this.Items);
+
+            //***********************
+            //
+            //  只要接到命令写
+
+            if(temp.Count > 0)
+            {
+
+                try
+                {
+                    this.Running = true;
+
+
+                    Lucene.Net.Analysis.Analyzer aralyzer = new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_CURRENT);
+
+                    Lucene.Net.Store.FSDirectory fsdir = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(this.LuceneRoot), new Lucene.Net.Store.NativeFSLockFactory());
+
+                    bool Created = Lucene.Net.Index.IndexReader.IndexExists(fsdir);
+
+                    // A stale lock left on an existing index is removed so the writer can open;
+                    // this assumes no other writer is active.
+                    if (Created && Lucene.Net.Index.IndexWriter.IsLocked(fsdir))
+                    {
+                        Lucene.Net.Index.IndexWriter.Unlock(fsdir);
+                    }
+
+
+                    // The create argument is true only when no index exists yet; otherwise
+                    // documents are appended.
+                    Lucene.Net.Index.IndexWriter writer = new Lucene.Net.Index.IndexWriter(fsdir, aralyzer, !Created, Lucene.Net.Index.IndexWriter.MaxFieldLength.UNLIMITED);
+
+                    for (int i = 0; i < temp.Count; i++)
+                    {
+                        SearchBuffer ss = temp[i];
+
+                        Lucene.Net.Documents.Document doc = new Lucene.Net.Documents.Document();
+
+                        doc.Add(new Lucene.Net.Documents.Field("checksum", CheckSum.Value(ss.Filename).ToString(), Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.ANALYZED));
+
+                        doc.Add(new Lucene.Net.Documents.Field("filename", ss.Filename, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+
+                        doc.Add(new Lucene.Net.Documents.Field("title", ss.Title, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+
+                        doc.Add(new Lucene.Net.Documents.Field("create", ss.Date.ToString("yyyy-MM-dd HH:mm:ss"), Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+
+                        doc.Add(new Lucene.Net.Documents.Field("contents", ss.Text, Lucene.Net.Documents.Field.Store.COMPRESS, Lucene.Net.Documents.Field.Index.ANALYZED));
+
+                        writer.AddDocument(doc);
+
+                    }
+
+                    // Optimize merges index segments, which is costly, so it runs only when
+                    // processor load is under 20.
+                    if(cpusage<20)
+                    {
+                        writer.Optimize();
+                    }
+
+
+                    writer.Close();
+
+                    this.Running = false;
+                }
+                catch (Exception ef)
+                {
+                    this.Running = false;
+                    this.err = ef.Message;
+                    XLogs xlog = new XLogs();
+                    xlog.SavetoFile("程序：Files.Buffer.SaveLucene\n" + "错误:" + ef.Message);
+                }
+
+                // Resetting RunAt restarts the two-minute wait after every attempt that had
+                // entries, whether it succeeded or failed.
+                this.RunAt = DateTime.Now;
+            }
+        }
+
+
+    }
+}

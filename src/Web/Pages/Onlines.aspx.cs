@@ -1,0 +1,18 @@
+namespace DocSharer.Web.Pages
+{
+    using System;
+    using System.Web.UI;
+    using DocSharer.Web.Entity;
+
+    public class _Desk_Onlines : Page
+    {
+        public string PageBuffer = "";
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            Onlines l = new Onlines();
+            // The page template outputs this HTML as it is.
+            PageBuffer = l.ListForUpload();
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using DocSharer.Web.Basic;
+namespace DocSharer.Web.Pages
+{
+	public class _Desk_SearchShow : System.Web.UI.Page
+	{
+		public string PageBuffer="";
+		public string PageHistory="";
+		public string PageString="";
+		public string PageTitle=""; 
+		public string PagePanel="";
+
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+			DocSharer.Web.Entity.History his = new DocSharer.Web.Entity.History();
+			this.PageHistory = his.Top();
+			this.PagePanel = his.SearchPanel();
+
+			string sk = "";
+			if(Request["q"]!=null)
+			{
+				sk = Request["q"].ToString(); 
+			}
+
+			DocSharer.Web.Entity.SearchEngine p = new Entity.SearchEngine();
+			this.PageBuffer = p.SearchShow(sk,ref this.PageTitle);  
+		}
+	} 
+}
