@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 
 using System.Text;
+using DocSharer.Web.Basic;
 
 namespace DocSharer
 {

@@ -5,10 +5,11 @@ using System.Data.SQLite;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
+using DocSharer.Web.Basic;
 
-namespace DocSharer
+namespace DocSharer.Web.Entity
 {
-    public class Onlines : SQLiteHelper
+    public partial class Onlines : SQLiteHelper
     {
         private static string Database = "[tblONLINE]";
         private static int HighWeight = 1024;
@@ -39,7 +40,7 @@ namespace DocSharer
                 used[i] = 0;
             }
 
-            string sSQL = "SELECT IP FROM " + Database + ";";
+            string sSQL = "SELECT IP,Mac,Name FROM " + Database + ";";
             SQLiteDataReader myReader = SQLiteHelper.ExecuteReader(sSQL);
 
             int weight = HighWeight / 2;
@@ -68,6 +69,8 @@ namespace DocSharer
                     {
                         item.IP = s;
                     }
+                    item.Mac = myReader["Mac"].ToString();
+                    item.Name = myReader["Name"].ToString();
 
                     this.Items.Add(item);
 
@@ -171,7 +174,7 @@ namespace DocSharer
                             {
                                 string s1 = XString.DESDecrypt(ss[4], remoteString);
                                 Friends fs=new Friends();
-                                fs.Import(s1);
+                                fs.Import(true, 5, s1);
                             }
                             break;
                         }

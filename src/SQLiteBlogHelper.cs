@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Data.SQLite;
+using DocSharer.Web.Basic;
 
 namespace DocSharer
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Data.SQLite;
 
-namespace DocSharer
+namespace DocSharer.Web.Basic
 {
     public abstract class SQLiteRobotHelper : SQLiteBase
     {

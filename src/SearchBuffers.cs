@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Data;
 
 using System.IO;
+using DocSharer.Web.Basic;
+using DocSharer.Web.Entity;
 
 namespace DocSharer
 {
@@ -40,7 +42,7 @@ namespace DocSharer
         //  转存到 lucene 搜索引擎
         //
 
-        public void SaveLucene(bool run,ProtectedDirectorys pd,int cpusage)
+        public void SaveLucene(bool run,XDirectory pd,int cpusage)
         {
             if (this.Items.Count < 1)
             {
@@ -130,11 +132,11 @@ namespace DocSharer
                     this.Running = true;
 
 
-                    Lucene.Net.Analysis.Analyzer aralyzer = new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.Version.LUCENE_CURRENT);
+                    Lucene.Net.Analysis.Analyzer aralyzer = new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
 
                     Lucene.Net.Store.FSDirectory fsdir = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(this.LuceneRoot), new Lucene.Net.Store.NativeFSLockFactory());
 
-                    bool Created = Lucene.Net.Index.IndexReader.IndexExists(fsdir);
+                    bool Created = Lucene.Net.Index.DirectoryReader.IndexExists(fsdir);
 
                     // A stale lock left on an existing index is removed so the writer can open;
                     // this assumes no other writer is active.
@@ -146,7 +148,7 @@ namespace DocSharer
 
                     // The create argument is true only when no index exists yet; otherwise
                     // documents are appended.
-                    Lucene.Net.Index.IndexWriter writer = new Lucene.Net.Index.IndexWriter(fsdir, aralyzer, !Created, Lucene.Net.Index.IndexWriter.MaxFieldLength.UNLIMITED);
+                    Lucene.Net.Index.IndexWriter writer = new Lucene.Net.Index.IndexWriter(fsdir, new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, aralyzer) { OpenMode = Created ? Lucene.Net.Index.OpenMode.APPEND : Lucene.Net.Index.OpenMode.CREATE });
 
                     for (int i = 0; i < temp.Count; i++)
                     {
@@ -162,7 +164,7 @@ namespace DocSharer
 
                         doc.Add(new Lucene.Net.Documents.Field("create", ss.Date.ToString("yyyy-MM-dd HH:mm:ss"), Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
 
-                        doc.Add(new Lucene.Net.Documents.Field("contents", ss.Text, Lucene.Net.Documents.Field.Store.COMPRESS, Lucene.Net.Documents.Field.Index.ANALYZED));
+                        doc.Add(new Lucene.Net.Documents.Field("contents", ss.Text, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.ANALYZED));
 
                         writer.AddDocument(doc);
 
@@ -172,11 +174,11 @@ namespace DocSharer
                     // processor load is under 20.
                     if(cpusage<20)
                     {
-                        writer.Optimize();
+                        writer.ForceMerge(1);
                     }
 
 
-                    writer.Close();
+                    writer.Dispose();
 
                     this.Running = false;
                 }

@@ -8,6 +8,7 @@ using System.Web.UI.HtmlControls;
 using System.Text;
 using System.Text.RegularExpressions;
 
+using DocSharer.Web.Basic;
 using DocSharer.Web.Entity;
 
 namespace DocSharer.Web.Pages

@@ -1,0 +1,5 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_BlogList" %>
+<%= PageTitle %>
+<%= PageEcho %>
+<%= PageBuffer %>
+<%= PageList %>

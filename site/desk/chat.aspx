@@ -1,0 +1,3 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Chat" %>
+<%= PageBuffer %>
+<%= PageAuto %>

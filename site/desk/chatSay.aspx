@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_ChatSay" %>
+<%= heMac %>
+<form method="post">
+<textarea name="Memo"></textarea>
+<input type="submit">
+</form>

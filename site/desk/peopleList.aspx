@@ -1,0 +1,2 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_PeopleList" %>
+<%= PageBuffer %>

@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Robot" %>
+<form method="post">
+<textarea name="Url"></textarea>
+<input type="text" name="Keyword">
+<input type="submit">
+</form>

@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_SearchShow" %>
+<%= PageTitle %>
+<%= PagePanel %>
+<%= PageString %>
+<%= PageBuffer %>
+<%= PageHistory %>

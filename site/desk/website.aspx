@@ -1,0 +1,6 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Website" %>
+<form method="post">
+<input type="text" name="Title">
+<input type="text" name="Url">
+<input type="submit">
+</form>
