@@ -348,7 +348,7 @@ namespace DocSharer.Web.Entity
             Configs conf = new Configs();
             // When this setting is "start", an extra engine is added and selected; otherwise
             // Google is the default.
-            if (conf["super_search_engine"] == "start")
+            if (conf["octpus_search"] == "start")
             {
                 buffer.AppendLine("<option value=\"http://www.70018.com\" selected>章鱼</option>");
                 buffer.AppendLine("<option value=\"http://www.g.cn\">谷歌</option>");
