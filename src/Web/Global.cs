@@ -18,7 +18,7 @@ namespace DocSharer.Web
         protected void Application_Start(object sender, EventArgs e)
         {
             Scanner = new Onlines();
-            timer = new Timer(Tick, null, 1000, 10000);
+            timer = new Timer(Tick, null, 10000, 10000);
         }
 
         // 一次只执行一个周期

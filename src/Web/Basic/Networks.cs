@@ -8,7 +8,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using DocSharer.Web.Entity;
 
 namespace DocSharer.Web.Basic
 {
@@ -115,7 +114,7 @@ namespace DocSharer.Web.Basic
         {
             Encoding encoding = Encoding.GetEncoding("GB2312");
             StringBuilder sb = new StringBuilder();
-            foreach (RemotePostVar v in values)
+            foreach (Entity.RemotePostVar v in values)
             {
                 if (sb.Length > 0)
                 {

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Ajax_Users" %>
