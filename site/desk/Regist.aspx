@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Regist" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Regist" %>
 <form method="post">
 <input type="text" name="Name">
 <textarea name="Memo"></textarea>

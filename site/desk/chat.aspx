@@ -1,3 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Chat" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Chat" %>
+<script language="javascript" src="/common/basic.js"></script>
 <%= PageBuffer %>
 <%= PageAuto %>

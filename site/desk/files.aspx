@@ -1,4 +1,6 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Files" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Files" %>
+<script language="javascript" src="/common/basic.js"></script>
+<span id="pathname"></span>
 <%= Current %>
 <%= Drivers %>
 <%= FileList %>

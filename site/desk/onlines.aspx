@@ -1,2 +1,2 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Onlines" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Onlines" %>
 <%= PageBuffer %>

@@ -1,2 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_PasswordList" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_PasswordList" %>
+<script language="javascript" src="/common/basic.js"></script>
+<span id="help"></span>
 <%= PageBuffer %>

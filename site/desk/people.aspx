@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_People" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_People" %>
 <form method="post">
 <input type="text" name="Group">
 <input type="text" name="Name">

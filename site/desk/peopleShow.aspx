@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_PeopleShow" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_PeopleShow" %>
 <%= PageOk %>
 <form method="post">
 <input type="hidden" name="Id" value="<%= pc.Id %>">

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Robot" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Robot" %>
 <form method="post">
 <textarea name="Url"></textarea>
 <input type="text" name="Keyword">

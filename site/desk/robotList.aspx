@@ -1,2 +1,3 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_RobotList" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_RobotList" %>
+<script language="javascript" src="/common/basic.js"></script>
 <%= PageBuffer %>

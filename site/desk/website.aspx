@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Website" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Website" %>
 <form method="post">
 <input type="text" name="Title">
 <input type="text" name="Url">

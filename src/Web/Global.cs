@@ -7,17 +7,19 @@ using DocSharer.Web.Entity;
 namespace DocSharer.Web
 {
     /// <summary>
-    /// 站点启动：内网扫描每 10 秒执行一次
+    /// 站点启动：内网扫描与网络爬虫每 10 秒执行一次
     /// </summary>
     public class Global : HttpApplication
     {
         public static Onlines Scanner;
+        private static HtmlSpider Spider;
         private static Timer timer;
         private static int running;
 
         protected void Application_Start(object sender, EventArgs e)
         {
             Scanner = new Onlines();
+            Spider = new HtmlSpider();
             timer = new Timer(Tick, null, 10000, 10000);
         }
 
@@ -28,17 +30,20 @@ namespace DocSharer.Web
             {
                 return;
             }
+            Run("Onlines", Scanner.Execute);
+            Run("HtmlSpider", Spider.Execute);
+            running = 0;
+        }
+
+        private static void Run(string name, Action job)
+        {
             try
             {
-                Scanner.Execute();
+                job();
             }
             catch (Exception exp)
             {
-                new XLogs().SavetoFile("Global.Tick错误 " + exp.Message);
-            }
-            finally
-            {
-                running = 0;
+                new XLogs().SavetoFile(name + ".Execute()错误 " + exp.Message);
             }
         }
 

@@ -119,5 +119,17 @@ namespace DocSharer.Tests
             new Browser().Post(lan.A.Url("/desk/interface/online.aspx"), "MEMO", "OFFLINE 127.0.0.9 88 11-22-33-44-55-66 " + name);
             Assert.Equal("", lan.A.Sql("docsharer", "select * from tblONLINE where Name='丙'"));
         }
+
+        [Fact]
+        public void LanSearchFindsWhatOnlyTheColleagueIndexed()
+        {
+            SearchTests.WritePage(lan.B, "lan", "乙的资料", "这份只在乙电脑上的资料讲述了珊瑚礁的形成过程和保护办法。");
+            lan.UserB.Post(lan.B.Url("/desk/robot.aspx"), "Url", lan.B.Url("/crawl/lan.htm"), "Keyword", "资料");
+            string q = Browser.Q("珊瑚");
+            Desk.WaitFor(() => lan.UserB.Get(lan.B.Url("/desk/search.aspx?m=local&q=" + q)).Contains("乙的资料"), 60);
+            Assert.Contains("没有找到", lan.UserA.Get(lan.A.Url("/desk/search.aspx?m=local&q=" + q)));
+            Assert.Matches("<b>乙</b>：<br>\\s*找到 1 条结果(.|\\n)*乙的资料", lan.UserA.Get(lan.A.Url("/desk/search.aspx?m=lan&q=" + q)));
+            Assert.Matches("<b>乙</b>：<br>(.|\\n)*乙的资料", lan.UserA.Get(lan.A.Url("/desk/searchFinger.aspx?q=" + q)));
+        }
     }
 }

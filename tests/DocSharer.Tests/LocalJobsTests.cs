@@ -185,7 +185,7 @@ namespace DocSharer.Tests
                 Assert.Equal("/desk/Regist.aspx", b.Location);
             }
             b.Get(pc.Url("/desk/search.aspx"));
-            Assert.Equal("/desk/Files.aspx", b.Location);
+            Assert.Equal("/desk/files.aspx", b.Location);
         }
     }
 }

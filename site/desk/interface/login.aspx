@@ -1,1 +1,1 @@
-<%@ Page Language="C#" Inherits="DocSharer.Web.Pages._Desk_Interface_Login" %>
+<%@ Page Language="C#" ContentType="text/html; charset=gb2312" Inherits="DocSharer.Web.Pages._Desk_Interface_Login" %>

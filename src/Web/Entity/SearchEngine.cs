@@ -61,7 +61,7 @@ namespace DocSharer.Web.Entity
                     }
                     catch (ParseException)
                     {
-                        query = parser.Parse(QueryParser.Escape(q));
+                        query = parser.Parse(QueryParser.Escape(q.ToLower()));
                     }
                     TopDocs docs = searcher.Search(query, page * PageSize);
                     if (docs.TotalHits < 1)

@@ -403,7 +403,7 @@ namespace DocSharer.Web.Pages
             buffer.AppendLine("<body>");
             buffer.AppendLine(@"<div id=""searchResult"">");
             buffer.AppendLine(@"<script language=""javascript"" src=""/common/basic.js""></script>");
-            buffer.AppendLine(@"<script language=""javascript"" src=""/Common/search.js""></script>");
+            buffer.AppendLine(@"<script language=""javascript"" src=""/common/search.js""></script>");
             SearchEngine components = new SearchEngine();
             buffer.AppendLine(components.SearchLan(key, 1));
             buffer.AppendLine("</div>");

@@ -21,7 +21,7 @@ namespace DocSharer.Web.Pages
             Onlines o = new Onlines();
             if (o.IsLocalRegist == false)
             {
-                Response.Redirect("/desk/Files.aspx");
+                Response.Redirect("/desk/files.aspx");
             }
 
             History h = new History();
@@ -81,7 +81,7 @@ namespace DocSharer.Web.Pages
             pageBuf.AppendLine("<body>");
             pageBuf.AppendLine("<center>");
             pageBuf.AppendLine("<script language=\"javascript\" src=\"/common/basic.js\"></script>");
-            pageBuf.AppendLine("<script language=\"javascript\" src=\"/Common/search.js\"></script>");
+            pageBuf.AppendLine("<script language=\"javascript\" src=\"/common/search.js\"></script>");
 
             pageBuf.AppendLine("<div id=\"divFrame\">");
             pageBuf.AppendLine("<table id=\"MainDiv3\" width=\"860\" cellpadding=\"0\" cellpadding=\"0\" border=\"0\" bordercolor=\"#3368AA\" style=\"border-collapse:collapse;background-image:url(/images/back.jpg);background-repeat:no-repeat;\">");
