@@ -26,11 +26,14 @@ namespace DocSharer.Web.Basic
             {
                 return ip.Trim();
             }
-            foreach (IPAddress a in Dns.GetHostAddresses(Dns.GetHostName()))
+            foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
             {
-                if (a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a))
+                foreach (UnicastIPAddressInformation ua in ni.GetIPProperties().UnicastAddresses)
                 {
-                    return a.ToString();
+                    if (ua.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ua.Address))
+                    {
+                        return ua.Address.ToString();
+                    }
                 }
             }
             return "127.0.0.1";

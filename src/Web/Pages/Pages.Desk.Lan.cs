@@ -46,10 +46,14 @@ namespace DocSharer.Web.Pages
                         new SQLiteParameter("@Name", XString.DESDecrypt(u[4], SQLiteBase.remoteString).ToLower().Replace(" ", "")),
                         new SQLiteParameter("@Checksum", (long)CheckSum.Value(mac)));
                 }
-                else if (Global.Scanner != null && Global.Scanner.FindByMac(mac) != null)
+                else
                 {
                     // 扫描程序不再把下线的同事报为在线
-                    Global.Scanner.FindByMac(mac).Weight = 0;
+                    Online known = Global.Scanner == null ? null : Global.Scanner.FindByMac(mac);
+                    if (known != null)
+                    {
+                        known.Weight = 0;
+                    }
                 }
             }
         }
