@@ -44,6 +44,14 @@ namespace DocSharer.Tests
             return Run("sqlite3", "\"" + Path.Combine(Site, "data", db + ".sqlite") + "\" \"" + sql.Replace("\"", "\\\"") + "\"").Trim();
         }
 
+        /// <summary>A page of the PC's own site, in GB2312, with lines long enough for HtmlFetcher's rules.</summary>
+        public void WritePage(string name, string title, string body)
+        {
+            Directory.CreateDirectory(Path.Combine(Site, "crawl"));
+            string html = "<html><head><title>" + title + "</title></head><body>\n<p>" + body + "</p>\n</body></html>";
+            File.WriteAllText(Path.Combine(Site, "crawl", name + ".htm"), html, Browser.Gb);
+        }
+
         /// <summary>Waits until the condition holds (the LAN scan ticks every 10 s).</summary>
         public static void WaitFor(Func<bool> condition, int seconds)
         {

@@ -123,7 +123,7 @@ namespace DocSharer.Tests
         [Fact]
         public void LanSearchFindsWhatOnlyTheColleagueIndexed()
         {
-            SearchTests.WritePage(lan.B, "lan", "乙的资料", "这份只在乙电脑上的资料讲述了珊瑚礁的形成过程和保护办法。");
+            lan.B.WritePage("lan", "乙的资料", "这份只在乙电脑上的资料讲述了珊瑚礁的形成过程和保护办法。");
             lan.UserB.Post(lan.B.Url("/desk/robot.aspx"), "Url", lan.B.Url("/crawl/lan.htm"), "Keyword", "资料");
             string q = Browser.Q("珊瑚");
             Desk.WaitFor(() => lan.UserB.Get(lan.B.Url("/desk/search.aspx?m=local&q=" + q)).Contains("乙的资料"), 60);

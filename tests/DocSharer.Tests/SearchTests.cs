@@ -1,4 +1,3 @@
-using System.IO;
 using System.Text;
 using Xunit;
 
@@ -22,23 +21,15 @@ namespace DocSharer.Tests
                 for (int i = 1; i <= 11; i++)
                 {
                     links.AppendLine("<a href=\"/crawl/p" + i + ".htm\">新闻第" + i + "篇</a>");
-                    WritePage(pc, "p" + i, "海洋新闻第" + i + "篇", "海洋保护工作的第" + i + "篇报道，记录了沿岸渔民的日常生活与变化。" + (i == 1 ? "今天在近海发现了一条罕见的鲸鲨。" : ""));
+                    pc.WritePage("p" + i, "海洋新闻第" + i + "篇", "海洋保护工作的第" + i + "篇报道，记录了沿岸渔民的日常生活与变化。" + (i == 1 ? "今天在近海发现了一条罕见的鲸鲨。" : ""));
                 }
                 links.AppendLine("<a href=\"/crawl/third.htm\">天气预报</a>");
-                WritePage(pc, "start", "首页目录", "这里是采集测试的首页，列出今天全部的文章链接供大家阅读。\n" + links);
-                WritePage(pc, "third", "天气预报", "沙漠地区明天晴转多云，气温较高，请注意防暑降温，多喝开水。");
+                pc.WritePage("start", "首页目录", "这里是采集测试的首页，列出今天全部的文章链接供大家阅读。\n" + links);
+                pc.WritePage("third", "天气预报", "沙漠地区明天晴转多云，气温较高，请注意防暑降温，多喝开水。");
                 user.Post(pc.Url("/desk/robot.aspx"), "Url", pc.Url("/crawl/start.htm"), "Keyword", "新闻");
                 Desk.WaitFor(() => Search("鲸鲨").Contains("海洋新闻第1篇"), 60);
                 crawled = true;
             }
-        }
-
-        /// <summary>A page of the PC's own site, in GB2312, with lines long enough for HtmlFetcher's rules.</summary>
-        public static void WritePage(Desk pc, string name, string title, string body)
-        {
-            Directory.CreateDirectory(Path.Combine(pc.Site, "crawl"));
-            string html = "<html><head><title>" + title + "</title></head><body>\n<p>" + body + "</p>\n</body></html>";
-            File.WriteAllText(Path.Combine(pc.Site, "crawl", name + ".htm"), html, Browser.Gb);
         }
 
         private string Search(string q, string more = "")
