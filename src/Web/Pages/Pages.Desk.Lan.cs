@@ -36,15 +36,15 @@ namespace DocSharer.Web.Pages
                     continue;
                 }
                 string mac = u[3].ToLower();
-                SQLiteParameter checksum = new SQLiteParameter("@Checksum", (long)CheckSum.Value(mac));
-                SQLiteHelper.ExecuteSql("DELETE FROM [tblONLINE] WHERE Checksum=@Checksum;", checksum);
+                long checksum = CheckSum.Value(mac);
+                SQLiteHelper.ExecuteSql("DELETE FROM [tblONLINE] WHERE Checksum=@Checksum;", new SQLiteParameter("@Checksum", checksum));
                 if (u[0] == "ONLINE")
                 {
                     SQLiteHelper.ExecuteSql("INSERT INTO [tblONLINE] (Mac,IP,Name,Checksum) VALUES (@Mac,@IP,@Name,@Checksum);",
                         new SQLiteParameter("@Mac", mac),
                         new SQLiteParameter("@IP", u[1] + ":" + int.Parse(u[2])),
                         new SQLiteParameter("@Name", XString.DESDecrypt(u[4], SQLiteBase.remoteString).ToLower().Replace(" ", "")),
-                        new SQLiteParameter("@Checksum", (long)CheckSum.Value(mac)));
+                        new SQLiteParameter("@Checksum", checksum));
                 }
                 else
                 {
