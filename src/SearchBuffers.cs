@@ -147,7 +147,7 @@ namespace DocSharer
 
 
                     // The create argument is true only when no index exists yet; otherwise
-                    // documents are appended.
+                    // a document replaces the one of the same checksum.
                     Lucene.Net.Index.IndexWriter writer = new Lucene.Net.Index.IndexWriter(fsdir, new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, aralyzer) { OpenMode = Created ? Lucene.Net.Index.OpenMode.APPEND : Lucene.Net.Index.OpenMode.CREATE });
 
                     for (int i = 0; i < temp.Count; i++)
@@ -166,7 +166,7 @@ namespace DocSharer
 
                         doc.Add(new Lucene.Net.Documents.Field("contents", ss.Text, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.ANALYZED));
 
-                        writer.AddDocument(doc);
+                        writer.UpdateDocument(new Lucene.Net.Index.Term("checksum", CheckSum.Value(ss.Filename).ToString()), doc);
 
                     }
 

@@ -45,6 +45,11 @@ namespace DocSharer.Tests
             Assert.Contains("没有找到", Search("沙漠"));
             System.Threading.Thread.Sleep(11000);
             Assert.Contains("找到 1 条结果", Search("鲸鲨"));
+            // restarted, the PC crawls the page again: its new date replaces the old one
+            string date = System.Text.RegularExpressions.Regex.Match(found, @"p1\.htm ([-\d: ]+)</font>").Groups[1].Value;
+            Desk.Run(System.IO.Path.Combine(Desk.Top, "desk"), "start " + pc.IP);
+            Desk.WaitFor(() => !Search("鲸鲨").Contains(date), 60);
+            Assert.Contains("找到 1 条结果", Search("鲸鲨"));
         }
 
         [Fact]

@@ -135,7 +135,7 @@ namespace DocSharer.Web.Pages
         }
         public string PathShortName(string path)
         {
-            if (path.EndsWith("\\")) return path; return path.Substring(path.LastIndexOf("\\") + 1);
+            if (path.EndsWith("\\")) return path; return path.Substring(path.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
         }
         private String FileIcon(string filename)
         {
