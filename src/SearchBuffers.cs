@@ -166,7 +166,7 @@ namespace DocSharer
 
                         doc.Add(new Lucene.Net.Documents.Field("contents", ss.Text, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.ANALYZED));
 
-                        writer.UpdateDocument(new Lucene.Net.Index.Term("checksum", CheckSum.Value(ss.Filename).ToString()), doc);
+                        writer.UpdateDocument(new Lucene.Net.Index.Term("checksum", doc.Get("checksum")), doc);
 
                     }
 
