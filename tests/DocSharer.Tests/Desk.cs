@@ -25,7 +25,13 @@ namespace DocSharer.Tests
                 Run(Path.Combine(Top, "desk"), "stop " + ip);
                 Directory.Delete(Path.Combine(RunDir, ip), true);
             }
-            Run(Path.Combine(Top, "desk"), "start " + ip);
+            Start();
+        }
+
+        /// <summary>The README's start command; a restart keeps the PC's data/ and lucene/.</summary>
+        public void Start()
+        {
+            Run(Path.Combine(Top, "desk"), "start " + IP);
         }
 
         public string Site

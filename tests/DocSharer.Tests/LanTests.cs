@@ -102,7 +102,7 @@ namespace DocSharer.Tests
             System.Threading.Thread.Sleep(12000);
             Assert.DoesNotContain(">乙</a>", lan.UserA.Get(lan.A.Url("/desk/chat.aspx")));
             Assert.Equal("", lan.A.Sql("docsharer", "select * from tblONLINE where Name='乙'"));
-            Desk.Run(Path.Combine(Desk.Top, "desk"), "start 127.0.0.4");
+            lan.B.Start();
             lan.WaitForEachOther();
         }
 

@@ -47,7 +47,7 @@ namespace DocSharer.Tests
             Assert.Contains("找到 1 条结果", Search("鲸鲨"));
             // restarted, the PC crawls the page again: its new date replaces the old one
             string date = System.Text.RegularExpressions.Regex.Match(found, @"p1\.htm ([-\d: ]+)</font>").Groups[1].Value;
-            Desk.Run(System.IO.Path.Combine(Desk.Top, "desk"), "start " + pc.IP);
+            pc.Start();
             Desk.WaitFor(() => !Search("鲸鲨").Contains(date), 60);
             Assert.Contains("找到 1 条结果", Search("鲸鲨"));
         }
