@@ -6,9 +6,9 @@
 <input type="radio" name="Group" value="2" <%= GroupInfo[1] %>>朋友
 <input type="radio" name="Group" value="3" <%= GroupInfo[2] %>>亲属
 <input type="radio" name="Group" value="4" <%= GroupInfo[3] %>>同学
-<input type="text" name="Name" value="<%= pc.Name %>">
-<input type="text" name="Mobile" value="<%= pc.Ext.Mobile %>">
-<textarea name="Memo"><%= pc.Ext.Email + pc.Ext.QQ + pc.Ext.Phone + pc.Ext.Memo %></textarea>
-<input type="text" name="Birthday" value="<%= pc.Ext.Birthday %>">
+<input type="text" name="Name" value="<%: pc.Name %>">
+<input type="text" name="Mobile" value="<%: pc.Ext.Mobile %>">
+<textarea name="Memo"><%: pc.Ext.Email + pc.Ext.QQ + pc.Ext.Phone + pc.Ext.Memo %></textarea>
+<input type="text" name="Birthday" value="<%: pc.Ext.Birthday %>">
 <input type="submit">
 </form>

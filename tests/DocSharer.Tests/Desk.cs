@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
 
@@ -48,6 +49,13 @@ namespace DocSharer.Tests
         public string Sql(string db, string sql)
         {
             return Run("sqlite3", "\"" + Path.Combine(Site, "data", db + ".sqlite") + "\" \"" + sql.Replace("\"", "\\\"") + "\"").Trim();
+        }
+
+        /// <summary>How many handles on one of the PC's data/*.sqlite its server holds open now.</summary>
+        public int OpenHandles(string db)
+        {
+            string pid = File.ReadAllText(Path.Combine(RunDir, IP, "fastcgi.pid")).Trim();
+            return Regex.Matches(Run("ls", "-l /proc/" + pid + "/fd"), "/data/" + db + "\\.sqlite$", RegexOptions.Multiline).Count;
         }
 
         /// <summary>A page of the PC's own site, in GB2312, with lines long enough for HtmlFetcher's rules.</summary>

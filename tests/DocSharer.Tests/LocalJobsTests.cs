@@ -60,6 +60,14 @@ namespace DocSharer.Tests
             string id = pc.Sql("docsharer", "select id from tblUSER where [Group]=1 and PinYing='ab'");
             Page("peopleList.aspx?cmd=delete&id=" + id);
             Assert.DoesNotContain("阿宝", Page("peopleList.aspx"));
+
+            // A name with an apostrophe stays inside the delete script's string; a 2-29 birthday gets its 20 reminders.
+            user.Post(pc.Url("/desk/people.aspx"), "Group", "2", "Name", "O'Neil", "Memo", "13900000000", "Birthday", "2000-02-29");
+            Assert.DoesNotContain(",'O'Neil')", Page("peopleList.aspx"));
+            string schadule = pc.Sql("event", "select id from tblSCHADULE where Stamp='2-29'");
+            Assert.Equal("20", pc.Sql("event", "select count(*) from tblEVENTS where IdSchadule=" + schadule));
+            Assert.NotEqual("0", pc.Sql("event", "select count(*) from tblEVENTS where DAction like '%-02-29 23:59:59'"));
+            Assert.Equal(0, pc.OpenHandles("event"));
         }
 
         [Fact]
@@ -97,6 +105,8 @@ namespace DocSharer.Tests
             Assert.Equal("/desk/robotList.aspx", user.Location);
             Assert.Equal("http://127.0.0.1/robot1.htm|新闻", pc.Sql("robot", "select Url, Keywords from tblROBOTS where Url like '%robot%' or Url like 'ftp%'"));
             Assert.Contains("search.aspx?m=local&q=新闻", Page("robotList.aspx"));
+            user.Post(pc.Url("/desk/robot.aspx"), "Url", "http://127.0.0.1/it's.htm", "Keyword", "新闻");
+            Assert.DoesNotContain("'http://127.0.0.1/it's.htm'", Page("robotList.aspx"));
             Page("robotList.aspx?cmd=delete&id=" + pc.Sql("robot", "select id from tblROBOTS where Url like '%robot1%'"));
             Assert.DoesNotContain("robot1.htm", Page("robotList.aspx"));
         }
@@ -117,7 +127,8 @@ namespace DocSharer.Tests
         {
             Assert.Contains("内网博客是企业内部员工交流的好工具", Page("blogList.aspx"));
             Assert.Contains("私密日记本记录心得", Page("blogList.aspx?group=1"));
-            pc.Sql("blog", "insert into tblBLOG([Group],Title,Memo,CheckCode,Date,Rptime) values (0,'','','','2026-01-01 00:00:00','2026-01-01 00:00:00')");
+            pc.Sql("blog", "insert into tblBLOG([Group],Title,Memo,CheckCode,Date,Rptime,Repeater) values (0,'','','','2026-01-01 00:00:00','2026-01-01 00:00:00','小王<市场部>')");
+            Assert.Contains("{小王&lt;市场部&gt;}", Page("blogList.aspx"));
             string id = pc.Sql("blog", "select max(id) from tblBLOG");
             Page("blogList.aspx?cmd=delete&id=" + id);
             Assert.Equal("0", pc.Sql("blog", "select count(*) from tblBLOG where id=" + id));

@@ -69,6 +69,10 @@ namespace DocSharer.Web.Basic
                     tx.Rollback();
                     throw new Exception(ex.Message);
                 }
+                finally
+                {
+                    cmd.Dispose();
+                }
                 conn.Close();
             }
 
@@ -87,10 +91,12 @@ namespace DocSharer.Web.Basic
             {
                 connection.Open();
                 SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                cmd.Dispose(); //读取器关闭时才释放命令，连接随之关闭
                 return myReader;
             }
             catch (SQLiteException ex)
             {
+                connection.Close();
                 throw new Exception(ex.Message);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.Data.SQLite;
 using System.Data.Common;
 using System.Web;
@@ -70,6 +71,10 @@ namespace DocSharer.Web.Basic
 					tx.Rollback();
 					throw new Exception(E.Message);
 				}
+				finally
+				{
+					cmd.Dispose();
+				}
 				conn.Close();
 			}
 		}
@@ -85,11 +90,13 @@ namespace DocSharer.Web.Basic
 			try
 			{
 				connection.Open();
-				SQLiteDataReader myReader = cmd.ExecuteReader();
+				SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+				cmd.Dispose(); //读取器关闭时才释放命令，连接随之关闭
 				return myReader;
 			}
 			catch(System.Data.SQLite.SQLiteException e)
 			{
+				connection.Close();
 				throw new Exception(e.Message);
             }
 			

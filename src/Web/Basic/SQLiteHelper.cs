@@ -66,6 +66,10 @@ namespace DocSharer.Web.Basic
                     tx.Rollback();
                     throw new Exception(ex.Message);
                 }
+                finally
+                {
+                    cmd.Dispose();
+                }
             }
         }
 
@@ -79,7 +83,9 @@ namespace DocSharer.Web.Basic
             try
             {
                 connection.Open();
-                return cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                cmd.Dispose(); //读取器关闭时才释放命令，连接随之关闭
+                return myReader;
             }
             catch (SQLiteException ex)
             {

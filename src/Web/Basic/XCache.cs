@@ -69,9 +69,10 @@ namespace DocSharer.Web.Basic
         public static string Load(string cacheName)
         {
             Cache cache = HttpRuntime.Cache;
-            if (cache.Get(cacheName.ToUpper()) != null)
+            object value = cache.Get(cacheName.ToUpper());
+            if (value != null)
             {
-                return cache[cacheName.ToUpper()].ToString();
+                return value.ToString();
             }
 
             return "";

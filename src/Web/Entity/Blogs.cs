@@ -11,6 +11,12 @@ namespace DocSharer.Web.Entity
     public class Blogs : SQLiteBlogHelper
     {
         private static string Database = "[tblBLOG]";
+
+        public Blogs()
+        {
+            Date = _Date; //密钥与保存的日期取自同一时刻
+        }
+
         private int _Id;
         public int Id
         {
@@ -215,7 +221,7 @@ namespace DocSharer.Web.Entity
                     myBuf.Append("<a href=\"/desk/blogShow.aspx?id=" + Id + "\" style=\"font-size:16px;\">" + HttpUtility.HtmlEncode(title) + "</a> ");
                     if (Repeater.Length > 0)
                     {
-                        myBuf.Append("{" + Repeater + "} ");
+                        myBuf.Append("{" + HttpUtility.HtmlEncode(Repeater) + "} ");
                     }
                     if (this.Date > DateTime.Now.AddHours(-1))
                     {
@@ -257,6 +263,7 @@ namespace DocSharer.Web.Entity
                 {
                     this.Date = DateTime.Parse(dr["Date"].ToString());
                     this._Id = int.Parse(dr["Id"].ToString());
+                    this._Group = int.Parse(dr["Group"].ToString());
                     this._Title = dr["Title"].ToString();
                     this._Repeater = dr["Repeater"].ToString();
 

@@ -146,6 +146,7 @@ namespace DocSharer.Web.Entity
 			    if (reader.Read())
 			    {
                     IdSchadule = int.Parse(reader["IdSchadule"].ToString());
+				    Level = int.Parse(reader["Level"].ToString());
 				    Share = int.Parse(reader["Share"].ToString());
 				    Title = reader["Title"].ToString();
 				    DNote = DateTime.Parse(reader["DNote"].ToString());

@@ -24,6 +24,7 @@ namespace DocSharer.Web.Entity
 
 		public Friends()
 		{
+			Date = _Date; //密钥与保存的日期取自同一时刻
 		}
 
 		public int Id
@@ -165,6 +166,8 @@ namespace DocSharer.Web.Entity
 			StringBuilder buffer = new StringBuilder();
 			buffer.Append("UPDATE "+Database+" SET ");
 			buffer.Append("[Group]="+Group+",");
+			buffer.Append("[Name]='"+_Name+"',");
+			buffer.Append("[PinYing]='"+DocSharer.Web.Basic.Chinese.FirstLetter(Name.ToLower()).Replace("'","''")+"',");
 			buffer.Append("XML='"+XML+"' ");
 			buffer.Append("WHERE id="+Id+"");
 			Friends.ExecuteSql(buffer.ToString());
@@ -247,11 +250,11 @@ namespace DocSharer.Web.Entity
 					buffer.Append("<input type=\"hidden\" id=\"tdFriends\" value=\""+DocSharer.Web.Basic.Chinese.FirstLetter(this.Name)+" "+this.Ext.Mobile+"\">");
 					if(Group!=5)
 					{
-						buffer.Append("<span id=\"pitem\" onmouseover=\"$('help').innerHTML='点击查看与修改联系信息';\" onmouseout=\"$('help').innerHTML='';\" onclick=\"PopupShow('浏览并修改详细信息','/desk/peopleShow.aspx?id="+dr["id"].ToString()+"');window.onscroll();\">"+this.Name+"</span>");
+						buffer.Append("<span id=\"pitem\" onmouseover=\"$('help').innerHTML='点击查看与修改联系信息';\" onmouseout=\"$('help').innerHTML='';\" onclick=\"PopupShow('浏览并修改详细信息','/desk/peopleShow.aspx?id="+dr["id"].ToString()+"');window.onscroll();\">"+HttpUtility.HtmlEncode(this.Name)+"</span>");
 					}
 					else
 					{
-						buffer.Append(this.Name); 
+						buffer.Append(HttpUtility.HtmlEncode(this.Name)); 
 						Online p = onlines.FindByName(this.Name); 
 						if(p!=null && p.IP!=currentHost)
 						{
@@ -260,10 +263,10 @@ namespace DocSharer.Web.Entity
 					}
 					if(Date>DateTime.Now.AddHours(-1)) buffer.Append(" [新]");
 					buffer.AppendLine("</td>"); 
-					buffer.AppendLine("<td>"+Ext.Mobile+"</td>");
+					buffer.AppendLine("<td>"+HttpUtility.HtmlEncode(Ext.Mobile)+"</td>");
 					if(Ext.Email.Contains("@"))
 					{
-						buffer.AppendLine("<td><a href=\"mailto:"+Ext.Email+"\">发邮件</a></td>");
+						buffer.AppendLine("<td><a href=\"mailto:"+HttpUtility.HtmlAttributeEncode(Ext.Email)+"\">发邮件</a></td>");
 					}
 					else
 					{
@@ -271,14 +274,14 @@ namespace DocSharer.Web.Entity
 					}
 					if(Ext.QQ.Length>3)
 					{
-						buffer.AppendLine("<td><a href=\"http://wpa.qq.com/msgrd?v=1&uin="+Ext.QQ+"&site=www.site.example&menu=yes\">"+Ext.QQ+"</a></td>");
+						buffer.AppendLine("<td><a href=\"http://wpa.qq.com/msgrd?v=1&uin="+HttpUtility.HtmlAttributeEncode(Ext.QQ)+"&site=www.site.example&menu=yes\">"+HttpUtility.HtmlEncode(Ext.QQ)+"</a></td>");
 					}
 					else
 					{ 
 						buffer.AppendLine("<td></td>");
 					} 
 					buffer.Append("<td>");    
-					buffer.Append("[<span id=\"pdel\" onclick=\"ConfirmDelete("+dr["Id"].ToString()+",'"+this.Name+"')\">X</span>] ");
+					buffer.Append("[<span id=\"pdel\" onclick=\"ConfirmDelete("+dr["Id"].ToString()+",'"+HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(this.Name))+"')\">X</span>] ");
 					buffer.AppendLine("</td>"); 
 					buffer.AppendLine("</tr>");
 					i++;
@@ -347,7 +350,7 @@ namespace DocSharer.Web.Entity
 			{
 				return true;
 			}
-			if(DocSharer.Web.Basic.XString.PureNumber(s).Length<6)
+			if(DocSharer.Web.Basic.XString.PureNumber(s).Length>=6)
 			{
 				return true;
 			} 

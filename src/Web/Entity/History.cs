@@ -13,6 +13,7 @@ namespace DocSharer.Web.Entity
 
         public History()
         {
+            Date = _Date; //密钥与保存的日期取自同一时刻
         }
 
         private int _Id = 0;
@@ -203,7 +204,7 @@ namespace DocSharer.Web.Entity
                             buffer.Append("<a id=\"words\" href=\"http://www.jike.com/so?q=");
                             // This engine and Bing also have the words URL-encoded; the other
                             // engines only get attribute encoding.
-                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(url)) + "\" target=\"_blank\">" + wd + "</a>");
+                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(Words)) + "\" target=\"_blank\">" + wd + "</a>");
                             break;
                         case 6:
                             buffer.Append("雅虎: ");
@@ -213,7 +214,7 @@ namespace DocSharer.Web.Entity
                         case 7:
                             buffer.Append("必应: ");
                             buffer.Append("<a id=\"words\" href=\"http://cn.bing.com/search?q=");
-                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(url)) + "\" target=\"_blank\">" + wd + "</a>");
+                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(Words)) + "\" target=\"_blank\">" + wd + "</a>");
                             break;
                         case 8:
                             buffer.Append("搜搜: ");
@@ -294,7 +295,7 @@ namespace DocSharer.Web.Entity
                             break;
                         case 5:
                             buffer.Append("<a id=\"words\" href=\"http://www.jike.com/so?q=");
-                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(url)) + "\" target=\"_blank\">" + wd + "</a>");
+                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(Words)) + "\" target=\"_blank\">" + wd + "</a>");
                             break;
                         case 6:
                             buffer.Append("<a id=\"words\" href=\"http://www.yahoo.cn/s?q=");
@@ -302,7 +303,7 @@ namespace DocSharer.Web.Entity
                             break;
                         case 7:
                             buffer.Append("<a id=\"words\" href=\"http://cn.bing.com/search?q=");
-                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(url)) + "\" target=\"_blank\">" + wd + "</a>");
+                            buffer.Append(HttpUtility.HtmlAttributeEncode(HttpUtility.UrlEncode(Words)) + "\" target=\"_blank\">" + wd + "</a>");
                             break;
                         case 8:
                             buffer.Append("<a id=\"words\" href=\"http://www.soso.com/q?pid=s.idx&w=");

@@ -102,9 +102,9 @@ namespace DocSharer.Web.Entity
 					this.Url = dr["Url"].ToString();
 					this.Keywords = dr["Keywords"].ToString(); 
 					buffer.Append(Date.ToString(DocSharer.Web.Basic.SQLiteBase.datePattern) + " ");
-					buffer.Append("[<span style=\"cursor:pointer;color:#0000DD;text-decoration:underline;\" onclick=\"ConfirmDelete("+Id+",'"+Url+"')\">X</span>] ");
-					buffer.Append("[点击查看\"<a id=\"words\" href=\"/desk/search.aspx?m=local&q="+this.Keywords+"\">"+this.Keywords.Replace("#","&#35;")+"</a>\"采集结果] ");
-					buffer.Append("<a href=\""+this.Url+"\" target=\"_blank\">"+this.Url+"</a> ");
+					buffer.Append("[<span style=\"cursor:pointer;color:#0000DD;text-decoration:underline;\" onclick=\"ConfirmDelete("+Id+",'"+HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Url))+"')\">X</span>] ");
+					buffer.Append("[点击查看\"<a id=\"words\" href=\"/desk/search.aspx?m=local&q="+HttpUtility.HtmlAttributeEncode(new SearchFilter().Execute(this.Keywords.Replace("#","%23")))+"\">"+this.Keywords.Replace("#","&#35;")+"</a>\"采集结果] ");
+					buffer.Append("<a href=\""+HttpUtility.HtmlAttributeEncode(this.Url)+"\" target=\"_blank\">"+HttpUtility.HtmlEncode(this.Url)+"</a> ");
 					buffer.AppendLine("<br><br>"); 
 					i++;
 				} 

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 using System.Data.SQLite;
 using System.Collections.Generic;
 using System.Collections;
@@ -92,51 +93,47 @@ namespace DocSharer.Web.Entity
             switch (Style)
             {
                 case "year":
-                    wDate = DateTime.Parse(wDate.Year + "-" + this.Stamp + " 23:59:59");
-                    if (wDate <= DateTime.Now)
+                    // 由闰年 2000 推算：2-29 也能解析，平年取 2-28，闰年仍是 2-29
+                    wDate = DateTime.Parse("2000-" + this.Stamp + " 23:59:59");
+                    int years = DateTime.Now.Year - 2000;
+                    if (wDate.AddYears(years) <= DateTime.Now)
                     {
-                        wDate = wDate.AddYears(1);
+                        years++;
                     }
                     for (int i = 0; i < 20; i++)
                     {
-                        ev.DAction = wDate.AddYears(i);
+                        ev.DAction = wDate.AddYears(years + i);
                         ev.DNote = ev.DAction.AddMonths(-1);
                         ev.Title = this.Title + "(每年" + this.Stamp + ")";
                         sqlarray.Add(ev.SaveSql());
                     }
                     break;
                 case "year2":
-                    wDate = DateTime.Parse(wDate.Year + "-" + this.Stamp + " 23:59:59");
-                    if (wDate <= DateTime.Now)
-                    {
-                        wDate = wDate.AddYears(1);
-                    }
-                    ev.DAction = wDate.AddYears(1);
-                    ev.DNote = ev.Date.AddMonths(-1);
+                    wDate = DateTime.Parse("2000-" + this.Stamp + " 23:59:59");
+                    ev.DAction = wDate.AddYears(DateTime.Now.Year + 1 - 2000);
+                    ev.DNote = ev.DAction.AddMonths(-1);
                     ev.Title = this.Title + "(" + this.Stamp + ")";
                     sqlarray.Add(ev.SaveSql());
                     break;
                 case "month":
-                    wDate = DateTime.Parse(wDate.Year + "-" + wDate.Month + "-" + this.Stamp + " 23:59:59");
-                    while (wDate <= DateTime.Now)
+                    // 由一月(31 天)推算：天数不足的月份取月末，其余月份仍是该日
+                    wDate = DateTime.Parse(wDate.Year + "-1-" + this.Stamp + " 23:59:59");
+                    int months = DateTime.Now.Month - 1;
+                    while (wDate.AddMonths(months) <= DateTime.Now)
                     {
-                        wDate = wDate.AddMonths(1);
+                        months++;
                     }
                     for (int i = 0; i < 36; i++)
                     {
-                        ev.DAction = wDate.AddMonths(i);
+                        ev.DAction = wDate.AddMonths(months + i);
                         ev.DNote = ev.DAction.AddDays(-7);
                         ev.Title = this.Title + "(每月" + this.Stamp + ")";
                         sqlarray.Add(ev.SaveSql());
                     }
                     break;
                 case "month2":
-                    wDate = DateTime.Parse(wDate.Year + "-" + wDate.Month + "-" + this.Stamp + " 23:59:59");
-                    while (wDate <= DateTime.Now)
-                    {
-                        wDate = wDate.AddMonths(1);
-                    }
-                    ev.DAction = wDate.AddMonths(1);
+                    wDate = DateTime.Parse(wDate.Year + "-1-" + this.Stamp + " 23:59:59");
+                    ev.DAction = wDate.AddMonths(DateTime.Now.Month);
                     ev.DNote = ev.DAction.AddDays(-7);
                     ev.Title = this.Title + "(" + this.Stamp + ")";
                     sqlarray.Add(ev.SaveSql());
@@ -284,9 +281,9 @@ namespace DocSharer.Web.Entity
 
                     HtmlString.AppendLine("<tr>");
                     HtmlString.AppendLine("<td>" + Date.ToString(shortPattern) + "</td>");
-                    HtmlString.AppendLine("<td style=\"color:#3368AA;font-weight:bold;\">" + Title.Replace("\n", "<br>\n") + "</td>");
+                    HtmlString.AppendLine("<td style=\"color:#3368AA;font-weight:bold;\">" + HttpUtility.HtmlEncode(Title).Replace("\n", "<br>\n") + "</td>");
                     HtmlString.AppendLine("<td>" + this.StyleName(Style) + " " + Stamp + "</td>");
-                    HtmlString.AppendLine("<td>[<span style=\"cursor:pointer;color:#0000DD;text-decoration:underline;\" onclick=\"ConfirmDelete(" + reader["Id"] + ",'" + stitle + "')\">X</span>]</td>");
+                    HtmlString.AppendLine("<td>[<span style=\"cursor:pointer;color:#0000DD;text-decoration:underline;\" onclick=\"ConfirmDelete(" + reader["Id"] + ",'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(stitle)) + "')\">X</span>]</td>");
                     HtmlString.AppendLine("</tr>");
                     record++;
                 }

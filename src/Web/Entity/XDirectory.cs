@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Web;
 using System.Data.SQLite;
 using System.Collections;
 
@@ -171,8 +172,8 @@ namespace DocSharer.Web.Entity
                     this.Date = DateTime.Parse(reader["Date"].ToString());
                     this._Path = reader["Path"].ToString().Replace("/", "\\");
 
-                    sb.Append("[<span style=\"cursor:pointer;color:#0000DD;font-size:12px;text-decoration:underline;\" onclick=\"ConfirmDelete(" + reader["Id"].ToString() + ",'" + Path + "')\">X</span>] ");
-                    sb.Append("<span style=\"cursor:pointer;color:#DD0000;font-size:12px;text-decoration:underline;\">" + Path + "</span> ");
+                    sb.Append("[<span style=\"cursor:pointer;color:#0000DD;font-size:12px;text-decoration:underline;\" onclick=\"ConfirmDelete(" + reader["Id"].ToString() + ",'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Path)) + "')\">X</span>] ");
+                    sb.Append("<span style=\"cursor:pointer;color:#DD0000;font-size:12px;text-decoration:underline;\">" + HttpUtility.HtmlEncode(Path) + "</span> ");
                     sb.Append("锁 ");
                     sb.AppendLine("<br>");
                 }
