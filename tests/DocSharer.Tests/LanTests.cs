@@ -86,6 +86,8 @@ namespace DocSharer.Tests
             Assert.Contains("<a href=\"/共享/给同事/乙/plan.txt\"", list);
             Assert.Matches("title=\"plan.txt\"></a><br>\\s*plan.txt<br>", list);
             Assert.DoesNotContain(lan.A.Site, list);
+            File.WriteAllText(Path.Combine(folder, "it's.txt"), "");
+            Assert.DoesNotContain("innerHTML='it's.txt'", fromB.Get(lan.A.Url("/desk/files.aspx")));
             Assert.Equal("meeting at three", fromB.Get(lan.A.Url("/共享/给同事/乙/plan.txt")));
             fromB.Get(lan.A.Url("/desk/files.aspx?dir=" + Browser.Q(lan.A.Site)));
             Assert.Equal("/desk/Err.aspx?msg=invalid_user", fromB.Location);

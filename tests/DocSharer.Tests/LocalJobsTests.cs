@@ -96,6 +96,8 @@ namespace DocSharer.Tests
             Assert.Contains("邮箱密码", Page("passwordList.aspx"));
             Page("passwordList.aspx?cmd=delete&id=" + row.Split('|')[0]);
             Assert.DoesNotContain("邮箱密码", Page("passwordList.aspx"));
+            user.Post(pc.Url("/desk/password.aspx"), "Title", "Tom's mail", "Password", "x");
+            Assert.DoesNotContain(",'Tom's mail')", Page("passwordList.aspx"));
         }
 
         [Fact]

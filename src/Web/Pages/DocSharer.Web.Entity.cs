@@ -405,7 +405,7 @@ namespace DocSharer.Web.Pages
             buffer.AppendLine(@"<script language=""javascript"" src=""/common/basic.js""></script>");
             buffer.AppendLine(@"<script language=""javascript"" src=""/common/search.js""></script>");
             SearchEngine components = new SearchEngine();
-            buffer.AppendLine(components.SearchLan(key, 1));
+            buffer.AppendLine(components.SearchLan(key, page));
             buffer.AppendLine("</div>");
             buffer.AppendLine("</body>");
             buffer.AppendLine("</html>");
@@ -473,7 +473,7 @@ namespace DocSharer.Web.Entity
 
         public PasswordCrypter()
         {
-            CryptString = SQLiteBase.PrinterName(DateTime.Now.ToString(SQLiteBase.timePattern));
+            CryptString = SQLiteBase.PrinterName(_Date.ToString(SQLiteBase.timePattern));
             CryptString_Second = CryptString.Substring(4, 4) + CryptString.Substring(0, 4);
         }
 
@@ -605,14 +605,14 @@ namespace DocSharer.Web.Entity
 
                     buffer.Append(Date.ToString(SQLiteBase.datePattern) + " ");
                     buffer.Append(@"[<span style=""cursor:pointer;color:#0000DD;text-decoration:underline;"" ");
-                    buffer.Append(@"onclick=""ConfirmDelete(" + Id + @",'" + Title + @"')"" ");
+                    buffer.Append(@"onclick=""ConfirmDelete(" + Id + @",'" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(Title)) + @"')"" ");
                     buffer.Append(@"onmouseover=""$('help').innerHTML='点击删除密码';"" ");
                     buffer.Append(@"onmouseout=""$('help').innerHTML='';"" >X</span>] ");
                     buffer.Append(@"<span style=""cursor:pointer;color:#6088BB;font-size:20px;text-decoration:underline;"" ");
                     buffer.Append(@"onmouseover=""$('help').innerHTML='点击查看密码';"" ");
                     buffer.Append(@"onmouseout=""$('help').innerHTML='';"" ");
                     buffer.Append(@"onclick=""ShowImage(" + Id + @",'" + XString.MD5(Id + "_DOC_SHARER_" + Id) + @"')"">");
-                    buffer.Append(@"" + Title + @"");
+                    buffer.Append(@"" + HttpUtility.HtmlEncode(Title) + @"");
                     buffer.Append("</span>");
                     if (Date > DateTime.Now.AddHours(-1))
                     {
@@ -719,6 +719,7 @@ namespace DocSharer.Web.Entity
 
         public BlogMemo()
         {
+            Date = _Date; //密钥与保存的日期取自同一时刻
         }
 
         public int Id

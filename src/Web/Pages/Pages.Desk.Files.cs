@@ -45,14 +45,14 @@ namespace DocSharer.Web.Pages
                 return;
             }
             //
-            Current = Request.ServerVariables["SERVER_NAME"].ToString() + "/desk/共享/给同事/" + 
-                      dir.Substring(ziyuan.Length).ToString();
+            Current = HttpUtility.HtmlEncode(Request.ServerVariables["SERVER_NAME"].ToString() + "/desk/共享/给同事/" + 
+                      dir.Substring(ziyuan.Length).ToString());
             //
             string parent = PathParent(dir);
             if(dir.Length > path.Length)
             {
                 HtmlString.AppendLine("<div id=\"panel\">");
-                HtmlString.AppendLine("<a href=\"?dir=" + PathEncode(parent) + "\"><img src=\"/images/file_folder.gif\"></a><br>");
+                HtmlString.AppendLine("<a href=\"?dir=" + HttpUtility.HtmlAttributeEncode(PathEncode(parent)) + "\"><img src=\"/images/file_folder.gif\"></a><br>");
                 HtmlString.AppendLine("上级目录");
                 HtmlString.AppendLine("</div>");
             }
@@ -66,9 +66,9 @@ namespace DocSharer.Web.Pages
                 {
                     if (Directory.Exists(entries[i]) == true)
                     {
-                        HtmlString.AppendLine("<div id=\"panel\" onmouseover=\"javscript:$('pathname').innerHTML='" + PathShortName(entries[i]) + "';\" onmouseout=\"javscript:$('pathname').innerHTML='';\">");
-                        HtmlString.AppendLine("<a href=\"?dir=" + PathEncode(entries[i]) + "\"><img src=\"/images/file_folder.gif\" title=\"" + PathShortName(entries[i]) + "\"></a><br>");
-                        HtmlString.AppendLine("" + PathShortName(entries[i]) + "<br>");
+                        HtmlString.AppendLine("<div id=\"panel\" onmouseover=\"javscript:$('pathname').innerHTML='" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(PathShortName(entries[i])))) + "';\" onmouseout=\"javscript:$('pathname').innerHTML='';\">");
+                        HtmlString.AppendLine("<a href=\"?dir=" + HttpUtility.HtmlAttributeEncode(PathEncode(entries[i])) + "\"><img src=\"/images/file_folder.gif\" title=\"" + HttpUtility.HtmlAttributeEncode(PathShortName(entries[i])) + "\"></a><br>");
+                        HtmlString.AppendLine("" + HttpUtility.HtmlEncode(PathShortName(entries[i])) + "<br>");
                         HtmlString.AppendLine("</div>");
                     }
                 }
@@ -77,12 +77,12 @@ namespace DocSharer.Web.Pages
                 {
                     if (File.Exists(entries[i]) == true)
                     {
-                        HtmlString.AppendLine("<div id=\"panel\" onmouseover=\"javscript:$('pathname').innerHTML='" + PathShortName(entries[i]) + "';\" onmouseout=\"javscript:$('pathname').innerHTML='';\">");
+                        HtmlString.AppendLine("<div id=\"panel\" onmouseover=\"javscript:$('pathname').innerHTML='" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(PathShortName(entries[i])))) + "';\" onmouseout=\"javscript:$('pathname').innerHTML='';\">");
                         String PR = entries[i];
                         PR = PR.Replace(root, "");
                         PR = PR.Replace("\\", "/");
-                        HtmlString.AppendLine("<a href=\"/" + PathEncode(PR) + "\" target=\"_blank\"><img src=\"/images/" + FileIcon(entries[i]) + "\" title=\"" + PathShortName(entries[i]) + "\"></a><br>");
-                        HtmlString.AppendLine("" + PathShortName(entries[i]) + "<br>");
+                        HtmlString.AppendLine("<a href=\"/" + HttpUtility.HtmlAttributeEncode(PathEncode(PR)) + "\" target=\"_blank\"><img src=\"/images/" + FileIcon(entries[i]) + "\" title=\"" + HttpUtility.HtmlAttributeEncode(PathShortName(entries[i])) + "\"></a><br>");
+                        HtmlString.AppendLine("" + HttpUtility.HtmlEncode(PathShortName(entries[i])) + "<br>");
                         HtmlString.AppendLine("</div>");
                     }
                 }
@@ -115,7 +115,8 @@ namespace DocSharer.Web.Pages
             StringBuilder PathCache = new StringBuilder();
             foreach(string CachePath in array_path)
             {
-                PathCache.Append(CachePath + "/");
+                // 网址中另有含义的字符逐段转义
+                PathCache.Append(CachePath.Replace("%", "%25").Replace("#", "%23").Replace("&", "%26").Replace("+", "%2B").Replace("?", "%3F") + "/");
             }
             string RoutePath = rootFront + PathCache.ToString();
             if (rootBack == "") RoutePath = RoutePath.Substring(0, RoutePath.Length - 1);
