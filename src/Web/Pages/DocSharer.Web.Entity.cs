@@ -73,10 +73,10 @@ namespace DocSharer.Web.Pages
                 Robots robot = new Robots();
                 robot.Keywords = keywords;
 
-                string[] lines = url.ToLower().Split('\n');
+                string[] lines = url.Split('\n');
                 foreach (string line in lines)
                 {
-                    if (line.Trim().StartsWith("http://"))
+                    if (line.Trim().ToLower().StartsWith("http://"))
                     {
                         robot.Url = line.Trim();
                         robot.Save();
