@@ -125,7 +125,7 @@ namespace DocSharer
         private string RemoveHref(string input)
         {
             string strA = input;
-            strA = Regex.Replace(strA, "<a.*?</a>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            strA = Regex.Replace(strA, "<a\\b.*?</a>", string.Empty, RegexOptions.IgnoreCase | RegexOptions.Singleline);
             return strA;
         }
 
@@ -238,7 +238,8 @@ namespace DocSharer
         private bool UriSameroot(Uri oldUri, Uri newUri)
         {
             string[] spStr = oldUri.Host.Split(new char[] { '.' });
-            string oldRoot = oldUri.Host.Replace(spStr[0], "");
+            // 去掉第一段(如 www)；只有两段的主机名整个保留
+            string oldRoot = spStr.Length > 2 ? oldUri.Host.Substring(spStr[0].Length) : oldUri.Host;
             if (newUri.Host.EndsWith(oldRoot))
                 return true;
             else
@@ -335,20 +336,20 @@ namespace DocSharer
             foreach (Match match in matches)
             {
 
-                // The href is lowercased before it is resolved, so paths that differ only in case
-                // are merged.
-                href = match.Groups["href"].Value.Trim().ToLower();
+                // The href keeps its case: paths may be case-sensitive. Only the scheme is compared
+                // without case.
+                href = match.Groups["href"].Value.Trim();
 
                 // The raw form is kept because LinkTitle searches for it in the original page
                 // text.
                 strSrc = href;             
-                if (!href.StartsWith("http://"))
+                if (!href.ToLower().StartsWith("http://") && !href.ToLower().StartsWith("https://"))
                 {
-                    // Root-relative and plain relative links are both resolved against the host
-                    // root, not the page's directory. Parent-relative links are dropped.
+                    // Root-relative links are resolved against the host root and plain relative
+                    // links against the page's directory. Parent-relative links are dropped.
                     if (href.StartsWith("/"))
                     {
-                        href = "http://" + uri.Host + href;
+                        href = "http://" + uri.Authority + href;
                     }
                     else if (href.StartsWith(".."))
                     {
@@ -356,7 +357,7 @@ namespace DocSharer
                     }
                     else
                     {
-                       href = "http://" + uri.Host + "/" + href;
+                       href = "http://" + uri.Authority + uri.AbsolutePath.Substring(0, uri.AbsolutePath.LastIndexOf('/') + 1) + href;
                     }
                 }
 
@@ -371,7 +372,7 @@ namespace DocSharer
                 
                 // Only links with known page extensions are kept, or links that carry a query
                 // after one of them.
-                if ((href.StartsWith("http://"))&&(ValidHref(href)))
+                if ((href.ToLower().StartsWith("http://"))&&(ValidHref(href)))
                 {
                     strTitle = LinkTitle(strResponse, strSrc);
                     if(ValidTitle(strTitle))

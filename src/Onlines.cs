@@ -382,6 +382,8 @@ namespace DocSharer.Web.Entity
                 catch (Exception exp)
                 {
                     err = exp.Message;
+                    XLogs xl = new XLogs();
+                    xl.SavetoFile("Onlines.SaveHistory()错误 " + exp.Message);
                 }
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.Data.SQLite;
 using DocSharer.Web.Basic;
 
@@ -66,6 +67,10 @@ namespace DocSharer
                     tx.Rollback();
                     throw new Exception(ex.Message);
                 }
+                finally
+                {
+                    cmd.Dispose();
+                }
             }
         }
 
@@ -81,11 +86,13 @@ namespace DocSharer
             try
             {
                 connection.Open();
-                SQLiteDataReader myReader = cmd.ExecuteReader();
+                SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                cmd.Dispose(); //读取器关闭时才释放命令，连接随之关闭
                 return myReader;
             }
             catch (SQLiteException ex)
             {
+                connection.Close();
                 throw new Exception(ex.Message);
             }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.Data.SQLite;
 
 namespace DocSharer.Web.Basic
@@ -65,6 +66,10 @@ namespace DocSharer.Web.Basic
                     tx.Rollback();
                     throw new Exception(ex.Message);
                 }
+                finally
+                {
+                    cmd.Dispose();
+                }
             }
         }
 
@@ -80,11 +85,13 @@ namespace DocSharer.Web.Basic
             try
             {
                 connection.Open();
-                SQLiteDataReader myReader = cmd.ExecuteReader();
+                SQLiteDataReader myReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                cmd.Dispose(); //读取器关闭时才释放命令，连接随之关闭
                 return myReader;
             }
             catch (SQLiteException ex)
             {
+                connection.Close();
                 throw new Exception(ex.Message);
             }
 

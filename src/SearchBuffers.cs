@@ -28,12 +28,15 @@ namespace DocSharer
         public void Add(string f, string tt, string tm, DateTime td)
         {
             SearchBuffer sd = new SearchBuffer();
-            sd.Filename = f.ToLower();
+            sd.Filename = f;
             sd.Title = tt;
             sd.Text = tm;
             sd.Date = td;
 
-            this.Items.Add(sd);
+            lock (this.Items)
+            {
+                this.Items.Add(sd);
+            }
         }
 
 
@@ -42,14 +45,15 @@ namespace DocSharer
         //  转存到 lucene 搜索引擎
         //
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void SaveLucene(bool run,XDirectory pd,int cpusage)
         {
             if (this.Items.Count < 1)
             {
                 return;
             }
-            // Running guards against overlapping writes; it is a plain flag, so it only blocks
-            // calls that see it already set.
+            // Calls on one buffer run one at a time (Synchronized), so no two of them write the
+            // index together; Running stays set while a write is under way.
             if (this.Running)
             {
                 return;
@@ -126,7 +130,7 @@ namespace DocSharer
 
             if(temp.Count > 0)
             {
-
+                Lucene.Net.Index.IndexWriter writer = null;
                 try
                 {
                     this.Running = true;
@@ -148,7 +152,7 @@ namespace DocSharer
 
                     // The create argument is true only when no index exists yet; otherwise
                     // a document replaces the one of the same checksum.
-                    Lucene.Net.Index.IndexWriter writer = new Lucene.Net.Index.IndexWriter(fsdir, new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, aralyzer) { OpenMode = Created ? Lucene.Net.Index.OpenMode.APPEND : Lucene.Net.Index.OpenMode.CREATE });
+                    writer = new Lucene.Net.Index.IndexWriter(fsdir, new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, aralyzer) { OpenMode = Created ? Lucene.Net.Index.OpenMode.APPEND : Lucene.Net.Index.OpenMode.CREATE });
 
                     for (int i = 0; i < temp.Count; i++)
                     {
@@ -188,6 +192,10 @@ namespace DocSharer
                     this.err = ef.Message;
                     XLogs xlog = new XLogs();
                     xlog.SavetoFile("程序：Files.Buffer.SaveLucene\n" + "错误:" + ef.Message);
+                    if (writer != null)
+                    {
+                        writer.Dispose();
+                    }
                 }
 
                 // Resetting RunAt restarts the two-minute wait after every attempt that had

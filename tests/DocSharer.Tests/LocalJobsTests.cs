@@ -109,6 +109,7 @@ namespace DocSharer.Tests
             Assert.Contains("search.aspx?m=local&q=新闻", Page("robotList.aspx"));
             user.Post(pc.Url("/desk/robot.aspx"), "Url", "http://127.0.0.1/it's.htm", "Keyword", "新闻");
             Assert.DoesNotContain("'http://127.0.0.1/it's.htm'", Page("robotList.aspx"));
+            Assert.Equal(0, pc.OpenHandles("robot"));
             Page("robotList.aspx?cmd=delete&id=" + pc.Sql("robot", "select id from tblROBOTS where Url like '%robot1%'"));
             Assert.DoesNotContain("robot1.htm", Page("robotList.aspx"));
         }
@@ -131,6 +132,7 @@ namespace DocSharer.Tests
             Assert.Contains("私密日记本记录心得", Page("blogList.aspx?group=1"));
             pc.Sql("blog", "insert into tblBLOG([Group],Title,Memo,CheckCode,Date,Rptime,Repeater) values (0,'','','','2026-01-01 00:00:00','2026-01-01 00:00:00','小王<市场部>')");
             Assert.Contains("{小王&lt;市场部&gt;}", Page("blogList.aspx"));
+            Assert.Equal(0, pc.OpenHandles("blog"));
             string id = pc.Sql("blog", "select max(id) from tblBLOG");
             Page("blogList.aspx?cmd=delete&id=" + id);
             Assert.Equal("0", pc.Sql("blog", "select count(*) from tblBLOG where id=" + id));
