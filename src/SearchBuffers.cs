@@ -25,13 +25,13 @@ namespace DocSharer
             this.RunAt = DateTime.Now;
         }
 
-        public void Add(string f, string tt, string tm, DateTime td)
+        public void Add(string filename, string title, string text, DateTime date)
         {
             SearchBuffer sd = new SearchBuffer();
-            sd.Filename = f;
-            sd.Title = tt;
-            sd.Text = tm;
-            sd.Date = td;
+            sd.Filename = filename;
+            sd.Title = title;
+            sd.Text = text;
+            sd.Date = date;
 
             lock (this.Items)
             {
@@ -136,7 +136,7 @@ namespace DocSharer
                     this.Running = true;
 
 
-                    Lucene.Net.Analysis.Analyzer aralyzer = new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
+                    Lucene.Net.Analysis.Analyzer analyzer = new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
 
                     Lucene.Net.Store.FSDirectory fsdir = Lucene.Net.Store.FSDirectory.Open(new DirectoryInfo(this.LuceneRoot), new Lucene.Net.Store.NativeFSLockFactory());
 
@@ -152,7 +152,7 @@ namespace DocSharer
 
                     // The create argument is true only when no index exists yet; otherwise
                     // a document replaces the one of the same checksum.
-                    writer = new Lucene.Net.Index.IndexWriter(fsdir, new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, aralyzer) { OpenMode = Created ? Lucene.Net.Index.OpenMode.APPEND : Lucene.Net.Index.OpenMode.CREATE });
+                    writer = new Lucene.Net.Index.IndexWriter(fsdir, new Lucene.Net.Index.IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, analyzer) { OpenMode = Created ? Lucene.Net.Index.OpenMode.APPEND : Lucene.Net.Index.OpenMode.CREATE });
 
                     for (int i = 0; i < temp.Count; i++)
                     {
