@@ -332,7 +332,7 @@ namespace DocSharer
             string href; 
             string strSrc;
             string strTitle;
-            Uri uri1;
+            Uri link;
             foreach (Match match in matches)
             {
 
@@ -379,11 +379,11 @@ namespace DocSharer
                     {              
                         try
                         {
-                            uri1 = new Uri(href);
-                            if (uri1.Scheme != Uri.UriSchemeHttp)
+                            link = new Uri(href);
+                            if (link.Scheme != Uri.UriSchemeHttp)
                                 continue;
 
-                            if (!UriSameroot(uri, uri1))
+                            if (!UriSameroot(uri, link))
                                 continue;
 
                             // The Hashtable removes duplicates while the ArrayList keeps the

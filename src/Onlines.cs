@@ -322,11 +322,11 @@ namespace DocSharer.Web.Entity
             rpv.Value = item.ToString();
             al.Add(rpv);
 
-            foreach (Online item2 in Items)
+            foreach (Online peer in Items)
             {
-                if (item2.IP == LocalIP) continue;
-                if(item2.Mac.Length != 17) continue;
-                Networks.Upload(item2.Http + "/desk/interface/online.aspx", al);
+                if (peer.IP == LocalIP) continue;
+                if(peer.Mac.Length != 17) continue;
+                Networks.Upload(peer.Http + "/desk/interface/online.aspx", al);
             }
         }
 
@@ -353,11 +353,11 @@ namespace DocSharer.Web.Entity
             rpv.Value = item.ToString();
             al.Add(rpv);
 
-            foreach (Online item2 in Items)
+            foreach (Online peer in Items)
             {
-                if (item2.IP == LocalIP) continue;
-                if(item2.Mac.Length != 17) continue;
-                Networks.Upload(item2.Http + "/desk/interface/online.aspx", al);
+                if (peer.IP == LocalIP) continue;
+                if(peer.Mac.Length != 17) continue;
+                Networks.Upload(peer.Http + "/desk/interface/online.aspx", al);
             }
         }
 

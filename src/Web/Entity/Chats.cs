@@ -204,9 +204,9 @@ namespace DocSharer.Web.Entity
         private void RemoteFormPost(string url, ArrayList values)
         {
             System.Collections.Specialized.NameValueCollection PostVars = new System.Collections.Specialized.NameValueCollection();
-            foreach (RemotePostVar Fild in values)
+            foreach (RemotePostVar field in values)
             {
-                PostVars.Add(Fild.Name, Fild.Value);
+                PostVars.Add(field.Name, field.Value);
             }
 
             using (System.Net.WebClient Client = new System.Net.WebClient())

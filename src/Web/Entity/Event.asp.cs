@@ -389,10 +389,10 @@ namespace DocSharer.Web.Entity
 		        DateTime d = DateTime.Parse(year+"-"+month+"-"+i+" "+"00:00:00");
 		        if ( i == 1 )
 		        {
-		            int temp1 = int.Parse(d.DayOfWeek.ToString("D"));
-		            if ( temp1 > 0 )
+		            int blanks = int.Parse(d.DayOfWeek.ToString("D"));
+		            if ( blanks > 0 )
 		            {
-		                for(int j=0; j<temp1; j++)
+		                for(int j=0; j<blanks; j++)
 		                {
 		                    builder.Append("<div id=\"cal_space\"></div>");
 		                    count++;
@@ -400,8 +400,8 @@ namespace DocSharer.Web.Entity
 		            }
 		        }
 		        
-		        int temp2 = int.Parse(d.DayOfWeek.ToString("D"));
-		        if ( temp2 == 0 || temp2 == 6 ) //周末
+		        int weekday = int.Parse(d.DayOfWeek.ToString("D"));
+		        if ( weekday == 0 || weekday == 6 ) //周末
 		        {
                     builder.Append("<div id=\"cal_href_h\">");
 		        }

@@ -175,14 +175,14 @@ namespace DocSharer.Web.Entity
 
 		public void Delete()
 		{
-			string i = "DELETE FROM "+Database+" WHERE id="+Id;
-			Friends.ExecuteSql(i);
+			string sql = "DELETE FROM "+Database+" WHERE id="+Id;
+			Friends.ExecuteSql(sql);
 		}
 
 		private void DeleteLocal()
 		{
-			string i = "DELETE FROM "+Database+" WHERE [Group]=0;";
-			Friends.ExecuteSql(i);
+			string sql = "DELETE FROM "+Database+" WHERE [Group]=0;";
+			Friends.ExecuteSql(sql);
 		}
 
 		private string GroupName(int v)

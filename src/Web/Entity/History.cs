@@ -241,7 +241,7 @@ namespace DocSharer.Web.Entity
         {
             StringBuilder buffer = new StringBuilder();
             int FromEach = 0;
-            int blnEmpty = 0;
+            int rows = 0;
             // The heading for source 0 is always written first, even if there are no rows from
             // this machine.
             buffer.AppendLine(EngineName(FromEach) + ":<br>");
@@ -316,10 +316,10 @@ namespace DocSharer.Web.Entity
                     }
                     // Separates links with a full-width space instead of a line break.
                     buffer.AppendLine("　");
-                    blnEmpty++;
+                    rows++;
                 }
             //查看是否为空
-            if (blnEmpty == 0)
+            if (rows == 0)
             {
                 // No rows at all: the source 0 heading is dropped and replaced with a message
                 // saying there is no history yet.

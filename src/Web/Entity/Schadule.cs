@@ -205,10 +205,10 @@ namespace DocSharer.Web.Entity
             {
                 return;
             }
-            string delVideo = "";
-            delVideo += "DELETE FROM " + Database + " ";
-            delVideo += "WHERE id=" + _Id + ";";
-            ExecuteSql(delVideo.ToString());
+            string sql = "";
+            sql += "DELETE FROM " + Database + " ";
+            sql += "WHERE id=" + _Id + ";";
+            ExecuteSql(sql);
             Events e = new Events();
             e.IdSchadule = this._Id;
             e.DeleteSchadule();

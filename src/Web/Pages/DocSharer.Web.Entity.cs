@@ -66,7 +66,7 @@ namespace DocSharer.Web.Pages
             keywords = XString.PureSearchText(keywords);
             #endregion
 
-            #region 按请求存储股票池
+            #region 按请求存储网址
             if (url.Length > 0 &&
                 keywords.Length > 0)
             {
@@ -404,8 +404,8 @@ namespace DocSharer.Web.Pages
             buffer.AppendLine(@"<div id=""searchResult"">");
             buffer.AppendLine(@"<script language=""javascript"" src=""/common/basic.js""></script>");
             buffer.AppendLine(@"<script language=""javascript"" src=""/common/search.js""></script>");
-            SearchEngine components = new SearchEngine();
-            buffer.AppendLine(components.SearchLan(key, page));
+            SearchEngine engine = new SearchEngine();
+            buffer.AppendLine(engine.SearchLan(key, page));
             buffer.AppendLine("</div>");
             buffer.AppendLine("</body>");
             buffer.AppendLine("</html>");

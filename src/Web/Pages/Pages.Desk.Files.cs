@@ -78,10 +78,10 @@ namespace DocSharer.Web.Pages
                     if (File.Exists(entries[i]) == true)
                     {
                         HtmlString.AppendLine("<div id=\"panel\" onmouseover=\"javscript:$('pathname').innerHTML='" + HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(HttpUtility.HtmlEncode(PathShortName(entries[i])))) + "';\" onmouseout=\"javscript:$('pathname').innerHTML='';\">");
-                        String PR = entries[i];
-                        PR = PR.Replace(root, "");
-                        PR = PR.Replace("\\", "/");
-                        HtmlString.AppendLine("<a href=\"/" + HttpUtility.HtmlAttributeEncode(PathEncode(PR)) + "\" target=\"_blank\"><img src=\"/images/" + FileIcon(entries[i]) + "\" title=\"" + HttpUtility.HtmlAttributeEncode(PathShortName(entries[i])) + "\"></a><br>");
+                        String relative = entries[i];
+                        relative = relative.Replace(root, "");
+                        relative = relative.Replace("\\", "/");
+                        HtmlString.AppendLine("<a href=\"/" + HttpUtility.HtmlAttributeEncode(PathEncode(relative)) + "\" target=\"_blank\"><img src=\"/images/" + FileIcon(entries[i]) + "\" title=\"" + HttpUtility.HtmlAttributeEncode(PathShortName(entries[i])) + "\"></a><br>");
                         HtmlString.AppendLine("" + HttpUtility.HtmlEncode(PathShortName(entries[i])) + "<br>");
                         HtmlString.AppendLine("</div>");
                     }

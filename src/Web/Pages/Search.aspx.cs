@@ -50,10 +50,10 @@ namespace DocSharer.Web.Pages
                 Naming = "(" + question + ")";
             }
 
-            int screen = 1;
+            int page = 1;
             if (Request.QueryString["page"] != null)
             {
-                screen = int.Parse(Request.QueryString["page"].ToString());
+                page = int.Parse(Request.QueryString["page"].ToString());
             }
 
 
@@ -122,11 +122,11 @@ namespace DocSharer.Web.Pages
             
             if (model == "lan")
             {
-                pageBuf.AppendLine(s.SearchLan(question,screen));
+                pageBuf.AppendLine(s.SearchLan(question,page));
             }
             else
             {
-                pageBuf.AppendLine(s.SearchLocal(model, form, question, screen));
+                pageBuf.AppendLine(s.SearchLocal(model, form, question, page));
             }
 
             pageBuf.AppendLine("</div>");

@@ -20,14 +20,14 @@ namespace DocSharer.Web.Pages
 			this.PageHistory = his.Top();
 			this.PagePanel = his.SearchPanel();
 
-			string sk = "";
+			string q = "";
 			if(Request["q"]!=null)
 			{
-				sk = Request["q"].ToString(); 
+				q = Request["q"].ToString(); 
 			}
 
-			DocSharer.Web.Entity.SearchEngine p = new Entity.SearchEngine();
-			this.PageBuffer = p.SearchShow(sk,ref this.PageTitle);  
+			DocSharer.Web.Entity.SearchEngine engine = new Entity.SearchEngine();
+			this.PageBuffer = engine.SearchShow(q,ref this.PageTitle);  
 		}
 	} 
 }
