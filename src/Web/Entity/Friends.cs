@@ -433,7 +433,7 @@ namespace DocSharer.Web.Entity
 			}
 		} 
 
-		public void Import2(int id,int group,string vlines,string birthday)
+		public void ImportUpdate(int id,int group,string vlines,string birthday)
 		{
 			this.Id = id;
 			this.Load();

@@ -89,7 +89,7 @@ namespace DocSharer.Web.Pages
                 }
 
                 pc.Ext.Birthday = this.Birthday;//确认数据能正规化后，保存在数据库
-                pc.Import2(id, group, name + " " + mobile + " " + memo, this.Birthday);
+                pc.ImportUpdate(id, group, name + " " + mobile + " " + memo, this.Birthday);
                 Response.Redirect("/desk/peopleShow.aspx?id=" + id + "&opr=ok");
             }
 
