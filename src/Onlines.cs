@@ -174,7 +174,7 @@ namespace DocSharer.Web.Entity
                             {
                                 string s1 = XString.DESDecrypt(ss[4], remoteString);
                                 Friends fs=new Friends();
-                                fs.Import(true, 5, s1);
+                                fs.Import(true, FriendStyle.Colleagues, s1);
                             }
                             break;
                         }

@@ -145,7 +145,7 @@ namespace DocSharer.Web.Entity
 		{
 			StringBuilder buffer = new StringBuilder();
 
-			if(_Group==0)
+			if(_Group==FriendStyle.Local)
 			{
 				buffer.Append("DELETE FROM "+Database+" WHERE [Group]=0;"); 
 			}
@@ -248,7 +248,7 @@ namespace DocSharer.Web.Entity
 					buffer.AppendLine("<td>"+GroupName(Group)+"</td>");
 					buffer.Append("<td>");    
 					buffer.Append("<input type=\"hidden\" id=\"tdFriends\" value=\""+DocSharer.Web.Basic.Chinese.FirstLetter(this.Name)+" "+this.Ext.Mobile+"\">");
-					if(Group!=5)
+					if(Group!=FriendStyle.Colleagues)
 					{
 						buffer.Append("<span id=\"pitem\" onmouseover=\"$('help').innerHTML='点击查看与修改联系信息';\" onmouseout=\"$('help').innerHTML='';\" onclick=\"PopupShow('浏览并修改详细信息','/desk/peopleShow.aspx?id="+dr["id"].ToString()+"');window.onscroll();\">"+HttpUtility.HtmlEncode(this.Name)+"</span>");
 					}

@@ -24,7 +24,7 @@ namespace DocSharer.Web.Entity
 
     // 联系人样式：
     // 缺省为0=本机;
-    // 1=为客户;2=为朋友;3=亲人;4=同学;5=过客;
+    // 1=为客户;2=为朋友;3=亲人;4=同学;5=同事;
     public static class FriendStyle
     {
         public static int Local
@@ -62,7 +62,7 @@ namespace DocSharer.Web.Entity
                 return 4;
             }
         }
-        public static int Guests
+        public static int Colleagues
         {
             get
             {

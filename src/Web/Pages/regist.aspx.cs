@@ -58,9 +58,9 @@ namespace DocSharer.Web.Pages
                 /*设定节点名称*/
                 Friends friends = new Friends();
                 friends.Ext.Birthday = birthday;
-                // The same name and memo text is imported twice, under 0 and under 5.
-                friends.Import(true, 0, name + " " + memo);
-                friends.Import(true, 5, name + " " + memo);
+                // The same name and memo text is imported twice, under Local and under Colleagues.
+                friends.Import(true, FriendStyle.Local, name + " " + memo);
+                friends.Import(true, FriendStyle.Colleagues, name + " " + memo);
                 /*设定本机名称*/
                 Onlines online = new Onlines();
                 Online local = online.Local;
