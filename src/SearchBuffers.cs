@@ -166,7 +166,7 @@ namespace DocSharer
 
                         doc.Add(new Lucene.Net.Documents.Field("title", ss.Title, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
 
-                        doc.Add(new Lucene.Net.Documents.Field("create", ss.Date.ToString("yyyy-MM-dd HH:mm:ss"), Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
+                        doc.Add(new Lucene.Net.Documents.Field("create", ss.Date.ToString(SQLiteBase.timePattern), Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.NOT_ANALYZED));
 
                         doc.Add(new Lucene.Net.Documents.Field("contents", ss.Text, Lucene.Net.Documents.Field.Store.YES, Lucene.Net.Documents.Field.Index.ANALYZED));
 

@@ -255,12 +255,12 @@ namespace DocSharer.Web.Entity
 		{
 		    if (d.Year == DateTime.Now.Year && d.Month == DateTime.Now.Month && d.Day == DateTime.Now.Day)
 		    {
-		        return "<a href=\"/desk/arrangeShow.aspx?date=" + d.ToString("yyyy-MM-dd") + "\" "
+		        return "<a href=\"/desk/arrangeShow.aspx?date=" + d.ToString(SQLiteBase.datePattern) + "\" "
             		+ "style=\"font-size:20px;color:#FF0000;font-weight:bold;\" title=\"\">" 
             		+ String.Format("{0:D2}",d.Day) + "</a>";  
 		    }
 		    
-		    return "<a href=\"/desk/arrangeShow.aspx?date=" + d.ToString("yyyy-MM-dd") + "\" "
+		    return "<a href=\"/desk/arrangeShow.aspx?date=" + d.ToString(SQLiteBase.datePattern) + "\" "
             		+ "style=\"font-size:20px;\" title=\"\">" + String.Format("{0:D2}",d.Day) + "</a>";
 		}
 		
@@ -321,8 +321,8 @@ namespace DocSharer.Web.Entity
 		    
 		    string strSql="";
 			strSql += "SELECT * FROM " + Database + " ";
-			strSql += "WHERE DAction>'" + dt.ToString("yyyy-MM-dd HH:mm:ss") 
-                + "' AND DAction<'" + end.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
+			strSql += "WHERE DAction>'" + dt.ToString(SQLiteBase.timePattern) 
+                + "' AND DAction<'" + end.ToString(SQLiteBase.timePattern) + "' ";
 			strSql += "ORDER BY id";
 			
 			using (SQLiteDataReader reader = Events.ExecuteReader(strSql))
@@ -433,8 +433,8 @@ namespace DocSharer.Web.Entity
 		    
 		    string strSql="";
 			strSql += "SELECT * FROM " + Database + " ";
-			strSql += "WHERE DAction>'" + dt.ToString("yyyy-MM-dd HH:mm:ss") 
-                + "' AND DAction<'" + next.ToString("yyyy-MM-dd HH:mm:ss") + "' ";
+			strSql += "WHERE DAction>'" + dt.ToString(SQLiteBase.timePattern) 
+                + "' AND DAction<'" + next.ToString(SQLiteBase.timePattern) + "' ";
 			strSql += "ORDER BY Date";
 			
 			using (SQLiteDataReader reader = Events.ExecuteReader(strSql))
