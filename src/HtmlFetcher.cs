@@ -308,7 +308,7 @@ namespace DocSharer
         {
             for (int i = 0; i < cFilter.Length; i++)
             {
-                string key = cFilter.Substring(i, 1); ;
+                string key = cFilter.Substring(i, 1);
                 if (key.Trim().Length > 0)
                 {
                     if (title.Contains(key))

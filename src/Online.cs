@@ -26,7 +26,7 @@ namespace DocSharer
             set { 
                 _Weight=value;
                 if(_Weight > 1024){
-                    Weight = 1024;
+                    _Weight = 1024;
                 }
                 if(_Weight < 0){
                     _Weight = 0;

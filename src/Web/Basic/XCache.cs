@@ -40,8 +40,7 @@ namespace DocSharer.Web.Basic
         /// <param name="iMinuteSpan">缓存分钟数</param>
         public static void Save(string cacheName, string cacheValue, int iMinuteSpan)
         {
-            DateTime dtNow = System.DateTime.Now;
-            DateTime dt = dtNow.AddMinutes(iMinuteSpan);
+            DateTime dt = DateTime.Now.AddMinutes(iMinuteSpan);
 
             HttpRuntime.Cache.Insert(cacheName.ToUpper(), cacheValue, null, dt, TimeSpan.Zero);
         }
@@ -55,8 +54,7 @@ namespace DocSharer.Web.Basic
         /// <param name="iMinuteSpan">缓存分钟数</param>
         public static void SaveObject(string cacheName, object cacheValue, int iMinuteSpan)
         {
-            DateTime dtNow = System.DateTime.Now;
-            DateTime dt = dtNow.AddMinutes(iMinuteSpan);
+            DateTime dt = DateTime.Now.AddMinutes(iMinuteSpan);
 
             HttpRuntime.Cache.Insert(cacheName.ToUpper(), cacheValue, null, dt, TimeSpan.Zero);
         }

@@ -40,8 +40,7 @@ namespace DocSharer.Web.Basic
             {
                 using (XmlReader reader = XmlReader.Create(Stream))
                 {
-                    object obj = xml.Deserialize(reader);
-                    result = (T)obj;
+                    result = (T)xml.Deserialize(reader);
                 }
             }
             return result;

@@ -114,7 +114,7 @@ namespace DocSharer.Web.Entity
             {
                 string ContentBody = "";
                 Encoding encoding = System.Text.Encoding.GetEncoding("GB2312");
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 request.Timeout = 5000;
                 using (var response = (HttpWebResponse)request.GetResponse())
                 {

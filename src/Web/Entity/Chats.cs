@@ -213,8 +213,7 @@ namespace DocSharer.Web.Entity
             {
                 try
                 {
-                    byte[] ResponseBody = Client.UploadValues(url, "POST", PostVars);
-                    String strResult = System.Text.Encoding.Default.GetString(ResponseBody);
+                    Client.UploadValues(url, "POST", PostVars);
                 }
                 catch (Exception)
                 {

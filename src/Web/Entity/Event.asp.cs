@@ -90,10 +90,10 @@ namespace DocSharer.Web.Entity
 			strSql = new System.Text.StringBuilder();
 				
 			strSql.Append("INSERT INTO " + Database 
-			    + " (IdSchadule,Level,Share,Title,DNote,DAction,Date) VALUES (");;
-			strSql.Append("" + IdSchadule + ",");;
-			strSql.Append("" + Level + ",");;
-			strSql.Append("" + Share + ",");;
+			    + " (IdSchadule,Level,Share,Title,DNote,DAction,Date) VALUES (");
+			strSql.Append("" + IdSchadule + ",");
+			strSql.Append("" + Level + ",");
+			strSql.Append("" + Share + ",");
 		    strSql.Append("'" + Title + "',");
 		    strSql.Append("'" + DNote.ToString(SQLiteBase.timePattern) + "',");
 		    strSql.Append("'" + DAction.ToString(SQLiteBase.timePattern) + "',");
@@ -369,7 +369,7 @@ namespace DocSharer.Web.Entity
 		    
 			DateTitle = DateTitle + "" + year + "年" + month + "月" + day + "日 " ;
 			DateTime now_date = DateTime.Parse(year+"-"+month+"-"+day+" 00:00:00");
-			DateTitle = DateTitle + "星期" + weeks[ int.Parse(now_date.DayOfWeek.ToString("D")) ] + " "; 
+			DateTitle = DateTitle + "星期" + weeks[ (int)now_date.DayOfWeek ] + " "; 
 		    
 		    temp = dt.AddMonths(1);
 		    DateTitle = DateTitle + "[<a href=\"?y="+temp.Year+"&m="+temp.Month+"\">&gt;&gt;"+temp.Month+"月</a>] ";
@@ -389,7 +389,7 @@ namespace DocSharer.Web.Entity
 		        DateTime d = DateTime.Parse(year+"-"+month+"-"+i+" "+"00:00:00");
 		        if ( i == 1 )
 		        {
-		            int blanks = int.Parse(d.DayOfWeek.ToString("D"));
+		            int blanks = (int)d.DayOfWeek;
 		            if ( blanks > 0 )
 		            {
 		                for(int j=0; j<blanks; j++)
@@ -400,7 +400,7 @@ namespace DocSharer.Web.Entity
 		            }
 		        }
 		        
-		        int weekday = int.Parse(d.DayOfWeek.ToString("D"));
+		        int weekday = (int)d.DayOfWeek;
 		        if ( weekday == 0 || weekday == 6 ) //周末
 		        {
                     builder.Append("<div id=\"cal_href_h\">");
