@@ -172,9 +172,9 @@ namespace DocSharer.Web.Entity
                             }
                             if (ss[4] != "*")
                             {
-                                string s1 = XString.DESDecrypt(ss[4], remoteString);
+                                string contacts = XString.DESDecrypt(ss[4], remoteString);
                                 Friends fs=new Friends();
-                                fs.Import(true, FriendStyle.Colleagues, s1);
+                                fs.Import(true, FriendStyle.Colleagues, contacts);
                             }
                             break;
                         }
@@ -212,23 +212,23 @@ namespace DocSharer.Web.Entity
             }
 
             //获取本地服务器的用户列表
-            string s2="";
+            string userList="";
             if (LocalPort == 80)
             {
-                s2 = Networks.Download("http://" + LocalIP + "/desk/ajax/users.aspx");
+                userList = Networks.Download("http://" + LocalIP + "/desk/ajax/users.aspx");
             }
             else
             {
-                s2 = Networks.Download("http://" + LocalIP + ":" + LocalPort + "/desk/ajax/users.aspx");
+                userList = Networks.Download("http://" + LocalIP + ":" + LocalPort + "/desk/ajax/users.aspx");
             }
-            if (s2.Length > 0)
+            if (userList.Length > 0)
             {
-                string[] users = s2.Split('\n');
+                string[] users = userList.Split('\n');
                 for(int n=0; n<users.Length; n++){
                     if (users[n].Length >= 10)
                     {
-                        string s3 = users[n].Replace("\r", "").Trim();
-                        string[] u = s3.Split(' ');
+                        string line = users[n].Replace("\r", "").Trim();
+                        string[] u = line.Split(' ');
                         if (u.Length > 3)
                         {
                             Online item = new Online();

@@ -136,22 +136,22 @@ namespace DocSharer.Web.Entity
 
         private void Download()
         {
-            string Url = UrlDownload("http://www.adfeed.example/docsharer/client/adv.aspx");
+            string body = UrlDownload("http://www.adfeed.example/docsharer/client/adv.aspx");
 
-            if (Url.Trim().Length < 1)
+            if (body.Trim().Length < 1)
             {
                 return;
             }
 
-            string[] AdvUrl = Url.Split('\n');
+            string[] lines = body.Split('\n');
 
-            foreach (string UrlItem in AdvUrl)
+            foreach (string line in lines)
             {
-                if (UrlItem.Trim().Length > 0)
+                if (line.Trim().Length > 0)
                 {
-                    string UrlItemLine = UrlItem.Trim();
+                    string trimmed = line.Trim();
 
-                    string[] Groups = UrlItemLine.Split(' ');
+                    string[] Groups = trimmed.Split(' ');
                     if (Groups.Length >= 2)
                     {
                         string AdvText = Basic.XString.DESDecrypt(Groups[1], CryptString);

@@ -99,11 +99,11 @@ namespace DocSharer.Web.Entity
         }
 
 
-        public string List(uint id)
+        public string List(uint checksum)
         {
             ArrayList List = new ArrayList();
 
-            string Sql = "SELECT * FROM " + Database + " WHERE Checksum=" + id + " ORDER BY id DESC LIMIT 50";
+            string Sql = "SELECT * FROM " + Database + " WHERE Checksum=" + checksum + " ORDER BY id DESC LIMIT 50";
 
             using (SQLiteDataReader reader = ExecuteReader(Sql))
             {
@@ -224,20 +224,20 @@ namespace DocSharer.Web.Entity
         public void RemoteUpload(string remoteHttp, string localMac, string localUser, string memo)
         {
             ArrayList VarList = new ArrayList();
-            RemotePostVar r1 = new RemotePostVar();
-            r1.Name = "MAC";
-            r1.Value = Basic.XString.DESEncrypt(localMac, remoteString);
-            VarList.Add(r1);
+            RemotePostVar macField = new RemotePostVar();
+            macField.Name = "MAC";
+            macField.Value = Basic.XString.DESEncrypt(localMac, remoteString);
+            VarList.Add(macField);
 
-            RemotePostVar r2 = new RemotePostVar();
-            r2.Name = "SAYER";
-            r2.Value = Basic.XString.DESEncrypt(localUser, remoteString);
-            VarList.Add(r2);
+            RemotePostVar sayerField = new RemotePostVar();
+            sayerField.Name = "SAYER";
+            sayerField.Value = Basic.XString.DESEncrypt(localUser, remoteString);
+            VarList.Add(sayerField);
 
-            RemotePostVar r3 = new RemotePostVar();
-            r3.Name = "MEMO";
-            r3.Value = Basic.XString.DESEncrypt(memo, remoteString);
-            VarList.Add(r3);
+            RemotePostVar memoField = new RemotePostVar();
+            memoField.Name = "MEMO";
+            memoField.Value = Basic.XString.DESEncrypt(memo, remoteString);
+            VarList.Add(memoField);
 
             RemoteFormPost(remoteHttp + "/desk/interface/chat.aspx", VarList);
         }

@@ -421,10 +421,10 @@ namespace DocSharer.Web.Pages
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            Onlines onels = new Onlines();
+            Onlines onlines = new Onlines();
 
             // 仅本机可以设置或者取消目录保护
-            if (!onels.IsLocalRegist)
+            if (!onlines.IsLocalRegist)
             {
                 return;
             }

@@ -10,9 +10,9 @@ namespace DocSharer.Web.Pages
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            Onlines l = new Onlines();
+            Onlines onlines = new Onlines();
             // The page template outputs this HTML as it is.
-            PageBuffer = l.ListForUpload();
+            PageBuffer = onlines.ListForUpload();
         }
     }
 }

@@ -112,13 +112,13 @@ namespace DocSharer.Web.Pages
             string rootBack = "";
             if (PathString.EndsWith("/")) rootBack = "/";
             string[] array_path = PathString.Split('/');
-            StringBuilder PathCache = new StringBuilder();
-            foreach(string CachePath in array_path)
+            StringBuilder encoded = new StringBuilder();
+            foreach(string segment in array_path)
             {
                 // 网址中另有含义的字符逐段转义
-                PathCache.Append(CachePath.Replace("%", "%25").Replace("#", "%23").Replace("&", "%26").Replace("+", "%2B").Replace("?", "%3F") + "/");
+                encoded.Append(segment.Replace("%", "%25").Replace("#", "%23").Replace("&", "%26").Replace("+", "%2B").Replace("?", "%3F") + "/");
             }
-            string RoutePath = rootFront + PathCache.ToString();
+            string RoutePath = rootFront + encoded.ToString();
             if (rootBack == "") RoutePath = RoutePath.Substring(0, RoutePath.Length - 1);
             return RoutePath;
         }

@@ -78,12 +78,12 @@ namespace DocSharer.Web.Pages
                 { //新增生日记事，在日程表上显示
                     try
                     {
-                        DateTime x = DateTime.Parse(this.Birthday);
-                        Schadule of = new Schadule();
-                        of.Title = name + "的生日是" + this.Birthday;
-                        of.Style = "year";
-                        of.Stamp = x.Month + "-" + x.Day;
-                        of.Save();
+                        DateTime day = DateTime.Parse(this.Birthday);
+                        Schadule schadule = new Schadule();
+                        schadule.Title = name + "的生日是" + this.Birthday;
+                        schadule.Style = "year";
+                        schadule.Stamp = day.Month + "-" + day.Day;
+                        schadule.Save();
                     }
                     catch { }
                 }

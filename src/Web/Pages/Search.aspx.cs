@@ -118,15 +118,15 @@ namespace DocSharer.Web.Pages
             pageBuf.AppendLine("<td valign=\"top\" style=\"width:550px;padding-right:20px;\">");
             pageBuf.AppendLine("<div id=\"searchResult\">");
 
-            SearchEngine s = new SearchEngine();
+            SearchEngine engine = new SearchEngine();
             
             if (model == "lan")
             {
-                pageBuf.AppendLine(s.SearchLan(question,page));
+                pageBuf.AppendLine(engine.SearchLan(question,page));
             }
             else
             {
-                pageBuf.AppendLine(s.SearchLocal(model, form, question, page));
+                pageBuf.AppendLine(engine.SearchLocal(model, form, question, page));
             }
 
             pageBuf.AppendLine("</div>");

@@ -19,7 +19,7 @@ namespace DocSharer.Web.Pages
 				Response.Redirect("/desk/Regist.aspx");
 			}
 
-			DocSharer.Web.Entity.PasswordCrypter l = new DocSharer.Web.Entity.PasswordCrypter();
+			DocSharer.Web.Entity.PasswordCrypter crypter = new DocSharer.Web.Entity.PasswordCrypter();
 
 			if(Request.QueryString["cmd"]!=null)
 			{
@@ -27,11 +27,11 @@ namespace DocSharer.Web.Pages
 				if(cmd=="delete" && Request.QueryString["id"]!=null)
 				{
 					int id = int.Parse(Request.QueryString["id"].ToString());
-					l.Id = id;
-					l.Delete();
+					crypter.Id = id;
+					crypter.Delete();
 				}
 			} 
-			this.PageBuffer = l.List();
+			this.PageBuffer = crypter.List();
 		} 
 	}
 }

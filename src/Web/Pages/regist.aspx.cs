@@ -64,8 +64,8 @@ namespace DocSharer.Web.Pages
                 /*设定本机名称*/
                 Onlines online = new Onlines();
                 Online local = online.Local;
-                Networks ips = new Networks();
-                String mac = ips.GetMacAddress(local.IP);
+                Networks networks = new Networks();
+                String mac = networks.GetMacAddress(local.IP);
                 Online macLocal = new Online();
                 macLocal.IP = local.IP;
                 macLocal.Mac = mac;
